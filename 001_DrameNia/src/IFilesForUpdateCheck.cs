@@ -1,0 +1,8 @@
+namespace DrameNia
+{
+    public interface IFilesForUpdateCheck
+    {
+        string[] getFullFilepaths();
+        string[] getFilenames();
+    }
+}

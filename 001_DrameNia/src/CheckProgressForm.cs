@@ -365,7 +365,9 @@ namespace DrameNia
         {
             // Stops a running check so the worker does not outlive the closed form.
             if (checkThread != null) checkThread.Abort();
-            Application.Exit();
+            // Application.Exit raises FormClosing again with ApplicationExitCall; the exit is
+            // already under way then, and calling it again would recurse.
+            if (e.CloseReason != CloseReason.ApplicationExitCall) Application.Exit();
         }
 
     }

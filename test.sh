@@ -5,4 +5,6 @@ cd "$(dirname "$0")"
 ./build.sh
 export MONO_IOMAP=all
 cd Tests/bin/Release/net48
-xvfb-run -a -s "-screen 0 1024x768x24" mono "$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe" Tests.dll -parallel none "$@"
+# The runner sits beside the tests, so that Application.StartupPath is this folder.
+cp -n "$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/"* .
+xvfb-run -a -s "-screen 0 1024x768x24" mono xunit.console.exe Tests.dll -parallel none -noshadow "$@"

@@ -156,7 +156,7 @@ namespace DrameNia
             foreach (string f in files)
             {
                 int index = 0;
-                while (IsOutObrizoFile(f, fProc, ref index))
+                while (IsOutObrizoFile(Path.GetFileName(f), fProc, ref index))
                     pathes[i++] = fProc.outObrizoDirFilePathes[index++];
 
                 if (File.Exists(Application.StartupPath + @"\" + Path.GetFileName(f)) && !f.ToLower().Contains(@"dramenia.exe"))

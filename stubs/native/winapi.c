@@ -1,9 +1,14 @@
 /*
- * Stand-in for the parts of the Windows system libraries (kernel32, user32) that the suite's
- * .NET code calls through P/Invoke, for running it under Mono on Linux.
+ * Stand-in for the parts of the Windows system libraries (kernel32, user32, rstrtmgr) that the
+ * suite's .NET code calls through P/Invoke, for running it under Mono on Linux.
  * Strings arrive as UTF-16 (CharSet.Unicode), paths with backslashes.
  */
+#define _GNU_SOURCE
+#include <dirent.h>
+#include <signal.h>
 #include <stdint.h>
+#include <strings.h>
+#include <unistd.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -74,4 +79,260 @@ void *FreeLibrary(void *hModule)
 uint32_t SendMessage(void *hWnd, uint32_t msg, uint32_t wParam, uint32_t lParam)
 {
     return 0;
+}
+
+/* ---- Restart Manager (rstrtmgr.dll): the processes of this machine that hold a file open ---- */
+
+#define ERROR_SUCCESS 0
+#define ERROR_INVALID_HANDLE 6
+#define ERROR_MORE_DATA 234
+#define RM_MAX_SESSIONS 16
+#define RM_MAX_PROCS 64
+
+typedef struct {
+    int32_t dwProcessId;
+    uint32_t dwLowDateTime, dwHighDateTime;
+} RM_UNIQUE_PROCESS;
+
+typedef struct {
+    RM_UNIQUE_PROCESS Process;
+    WCHAR strAppName[256];
+    WCHAR strServiceShortName[64];
+    uint32_t ApplicationType, AppStatus, TSSessionId;
+    int32_t bRestartable;
+} RM_PROCESS_INFO;
+
+typedef struct {
+    int pid;
+    char name[256];
+    char *cwd;
+    char *cmdline;      /* arguments, each ended by a zero */
+    size_t cmdlen;
+} rm_proc;
+
+typedef struct {
+    int used;
+    char **files;
+    int nfiles;
+    rm_proc procs[RM_MAX_PROCS];
+    int nprocs;
+    rm_proc stopped[RM_MAX_PROCS];
+    int nstopped;
+} rm_session;
+
+static rm_session sessions[RM_MAX_SESSIONS];
+
+static rm_session *session(uint32_t h)
+{
+    return (h < RM_MAX_SESSIONS && sessions[h].used) ? &sessions[h] : NULL;
+}
+
+static void free_procs(rm_proc *p, int n)
+{
+    int i;
+    for (i = 0; i < n; i++) { free(p[i].cwd); free(p[i].cmdline); }
+}
+
+int32_t RmStartSession(uint32_t *pSessionHandle, int32_t dwSessionFlags, void *strSessionKey)
+{
+    uint32_t i;
+    for (i = 0; i < RM_MAX_SESSIONS; i++)
+        if (!sessions[i].used) {
+            memset(&sessions[i], 0, sizeof sessions[i]);
+            sessions[i].used = 1;
+            *pSessionHandle = i;
+            return ERROR_SUCCESS;
+        }
+    return 0x121; /* ERROR_MAX_SESSIONS_REACHED */
+}
+
+int32_t RmEndSession(uint32_t h)
+{
+    rm_session *s = session(h);
+    int i;
+    if (!s) return ERROR_INVALID_HANDLE;
+    for (i = 0; i < s->nfiles; i++) free(s->files[i]);
+    free(s->files);
+    free_procs(s->procs, s->nprocs);
+    free_procs(s->stopped, s->nstopped);
+    s->used = 0;
+    return ERROR_SUCCESS;
+}
+
+int32_t RmRegisterResources(uint32_t h, uint32_t nFiles, const WCHAR **rgsFilenames,
+                            uint32_t nApplications, void *rgApplications, uint32_t nServices, void *rgsServiceNames)
+{
+    rm_session *s = session(h);
+    uint32_t i;
+    if (!s) return ERROR_INVALID_HANDLE;
+    s->files = realloc(s->files, sizeof(char *) * (s->nfiles + nFiles));
+    for (i = 0; i < nFiles; i++)
+        if (rgsFilenames[i]) s->files[s->nfiles++] = path_from_wide(rgsFilenames[i]);
+    return ERROR_SUCCESS;
+}
+
+static int registered(rm_session *s, const char *path)
+{
+    int i;
+    char real[4096];
+    for (i = 0; i < s->nfiles; i++) {
+        const char *f = realpath(s->files[i], real) ? real : s->files[i];
+        /* Windows paths ignore case. */
+        if (strcasecmp(f, path) == 0) return 1;
+    }
+    return 0;
+}
+
+static char *read_all(const char *path, size_t *len)
+{
+    FILE *f = fopen(path, "rb");
+    char *buf = NULL;
+    size_t n = 0, cap = 0, r;
+    if (!f) return NULL;
+    do {
+        if (n + 4096 > cap) buf = realloc(buf, cap = cap * 2 + 4096);
+        r = fread(buf + n, 1, 4096, f);
+        n += r;
+    } while (r > 0);
+    fclose(f);
+    buf[n] = 0;
+    if (len) *len = n;
+    return buf;
+}
+
+/* Whether process pid has a registered file open (a descriptor) or mapped (a loaded image). */
+static int holds(rm_session *s, int pid)
+{
+    char dir[64], link[4096], path[4200];
+    DIR *d;
+    struct dirent *e;
+    int found = 0;
+    char *maps, *line;
+    snprintf(dir, sizeof dir, "/proc/%d/fd", pid);
+    if ((d = opendir(dir))) {
+        while (!found && (e = readdir(d))) {
+            ssize_t n;
+            snprintf(path, sizeof path, "%s/%s", dir, e->d_name);
+            n = readlink(path, link, sizeof link - 1);
+            if (n > 0) { link[n] = 0; found = registered(s, link); }
+        }
+        closedir(d);
+    }
+    snprintf(path, sizeof path, "/proc/%d/maps", pid);
+    if (!found && (maps = read_all(path, NULL))) {
+        for (line = strtok(maps, "\n"); line && !found; line = strtok(NULL, "\n")) {
+            char *p = strchr(line, '/');
+            if (p) found = registered(s, p);
+        }
+        free(maps);
+    }
+    return found;
+}
+
+static void scan(rm_session *s)
+{
+    DIR *d = opendir("/proc");
+    struct dirent *e;
+    free_procs(s->procs, s->nprocs);
+    s->nprocs = 0;
+    if (!d) return;
+    while ((e = readdir(d)) && s->nprocs < RM_MAX_PROCS) {
+        int pid = atoi(e->d_name);
+        char path[64], *comm;
+        rm_proc *p;
+        if (pid <= 0 || pid == getpid() || !holds(s, pid)) continue;
+        p = &s->procs[s->nprocs++];
+        memset(p, 0, sizeof *p);
+        p->pid = pid;
+        snprintf(path, sizeof path, "/proc/%d/comm", pid);
+        if ((comm = read_all(path, NULL))) {
+            comm[strcspn(comm, "\n")] = 0;
+            snprintf(p->name, sizeof p->name, "%s", comm);
+            free(comm);
+        }
+        snprintf(path, sizeof path, "/proc/%d/cmdline", pid);
+        p->cmdline = read_all(path, &p->cmdlen);
+        snprintf(path, sizeof path, "/proc/%d/cwd", pid);
+        p->cwd = realpath(path, NULL);
+    }
+    closedir(d);
+}
+
+int32_t RmGetList(uint32_t h, uint32_t *pnProcInfoNeeded, uint32_t *pnProcInfo,
+                  RM_PROCESS_INFO *rgAffectedApps, uint32_t *lpdwRebootReasons)
+{
+    rm_session *s = session(h);
+    int i;
+    if (!s) return ERROR_INVALID_HANDLE;
+    scan(s);
+    *pnProcInfoNeeded = s->nprocs;
+    *lpdwRebootReasons = 0;
+    if (*pnProcInfo < (uint32_t)s->nprocs || (s->nprocs > 0 && !rgAffectedApps)) {
+        *pnProcInfo = 0;
+        return ERROR_MORE_DATA;
+    }
+    for (i = 0; i < s->nprocs; i++) {
+        RM_PROCESS_INFO *r = &rgAffectedApps[i];
+        size_t k;
+        memset(r, 0, sizeof *r);
+        r->Process.dwProcessId = s->procs[i].pid;
+        for (k = 0; s->procs[i].name[k] && k < 255; k++) r->strAppName[k] = (unsigned char)s->procs[i].name[k];
+        r->ApplicationType = 1; /* RmMainWindow */
+        r->bRestartable = s->procs[i].cmdline != NULL;
+    }
+    *pnProcInfo = s->nprocs;
+    return ERROR_SUCCESS;
+}
+
+typedef void (*RM_WRITE_STATUS_CALLBACK)(uint32_t);
+
+int32_t RmShutdown(uint32_t h, uint32_t lActionFlags, RM_WRITE_STATUS_CALLBACK fnStatus)
+{
+    rm_session *s = session(h);
+    int i, t;
+    if (!s) return ERROR_INVALID_HANDLE;
+    scan(s);
+    for (i = 0; i < s->nprocs; i++) kill(s->procs[i].pid, SIGTERM);
+    for (t = 0; t < 50; t++) {
+        int alive = 0;
+        for (i = 0; i < s->nprocs; i++) alive |= kill(s->procs[i].pid, 0) == 0 && holds(s, s->procs[i].pid);
+        if (!alive) break;
+        usleep(100000);
+    }
+    for (i = 0; i < s->nprocs; i++)
+        if (kill(s->procs[i].pid, 0) == 0 && (lActionFlags & 1)) kill(s->procs[i].pid, SIGKILL);
+    /* The stopped processes are kept for RmRestart. */
+    free_procs(s->stopped, s->nstopped);
+    memcpy(s->stopped, s->procs, sizeof(rm_proc) * s->nprocs);
+    s->nstopped = s->nprocs;
+    s->nprocs = 0;
+    if (fnStatus) fnStatus(100);
+    return ERROR_SUCCESS;
+}
+
+int32_t RmRestart(uint32_t h, int32_t dwRestartFlags, RM_WRITE_STATUS_CALLBACK fnStatus)
+{
+    rm_session *s = session(h);
+    int i;
+    if (!s) return ERROR_INVALID_HANDLE;
+    for (i = 0; i < s->nstopped; i++) {
+        rm_proc *p = &s->stopped[i];
+        char *argv[256];
+        size_t off = 0;
+        int argc = 0;
+        if (!p->cmdline || !p->cmdlen) continue;
+        while (off < p->cmdlen && argc < 255) { argv[argc++] = p->cmdline + off; off += strlen(p->cmdline + off) + 1; }
+        argv[argc] = NULL;
+        if (fork() == 0) {
+            /* Detached, in the directory the process ran in. */
+            setsid();
+            if (p->cwd && chdir(p->cwd) != 0) _exit(127);
+            execvp(argv[0], argv);
+            _exit(127);
+        }
+    }
+    free_procs(s->stopped, s->nstopped);
+    s->nstopped = 0;
+    if (fnStatus) fnStatus(100);
+    return ERROR_SUCCESS;
 }

@@ -3,5 +3,5 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 mkdir -p stubs/bin
-gcc -shared -fPIC -O2 -Wall -o stubs/bin/libwinapi.so stubs/native/winapi.c
+gcc -shared -fPIC -O2 -Wall -o stubs/bin/libwinapi.so stubs/native/winapi.c -ldl
 dotnet build Tests/Tests.csproj -c Release -nologo -v q

@@ -3,7 +3,7 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 ./build.sh
-export MONO_IOMAP=all
+export MONO_IOMAP=all MONO_REGISTRY_PATH="$PWD/run/test/registry"
 cd Tests/bin/Release/net48
 # The runner sits beside the tests, so that Application.StartupPath is this folder.
 cp -n "$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/"* .

@@ -3,6 +3,41 @@ using System.Windows.Forms;
 
 namespace TryAddin
 {
+    public delegate void ActivateDelegate();
+    public delegate void ApplicationInformationDelegate(IntPtr lpVer, int nInfo);
+    public delegate void AtEndOfDocumentDelegate(ref int bAtEnd);
+    public delegate void AtStartOfDocumentDelegate(ref int bAtStart);
+    public delegate void CharLeftDelegate();
+    public delegate void CharRightDelegate();
+    public delegate void CmpBookMarksDelegate(IntPtr lpBookmark1, int nLength1, IntPtr lpBookmark2, int nLength2, ref int nResult);
+    public delegate void DeleteBookMark1Delegate(IntPtr lpBookmark, int nLength);
+    public delegate void EditClearDelegate(int nCountClear);
+    public delegate void EditCopyDelegate();
+    public delegate void EditFindDelegate(IntPtr lpStr, int nLength, int wMask);
+    public delegate void EditFindFoundDelegate(ref int lpFound);
+    public delegate void EditGoToDelegate(IntPtr lpBookMark, int nLength);
+    public delegate void EditGoToDestDelegate(IntPtr lpItem, int nLength);
+    public delegate void EditPasteDelegate();
+    public delegate void EditReplaceDelegate(IntPtr lpFindStr, int nFindLength, IntPtr lpReplaceStr, int nReplaceLength, int wMask, int wFlags);
+    public delegate void EndOfDocumentDelegate(int nFlag);
+    public delegate void ExistingBookMarkDelegate(IntPtr lpBuffer, int nLength, ref int nFlagExists);
+    public delegate void FileCloseDelegate(int nCloseFlag);
+    public delegate void FileNameDelegate(IntPtr strFileName, int nBufLength, int nNumber);
+    public delegate void FileNewDelegate(IntPtr lpStr, int nLength);
+    public delegate void FileSummaryInfoDelegate(IntPtr Title, int nTLength, IntPtr KeyWords, int nKWLength);
+    public delegate void FindHeadingDelegate(int nStartPos, int nHeadValue, ref int bFound);
+    public delegate void FindPatternDelegate(IntPtr lpStr, int nLength, int fTowardsBegin, int fMatchCase);
+    public delegate void GetApplicationLanguageDelegate(ref int wLang);
+    public delegate void GetHwndDelegate(ref int lpHWND);
+    public delegate void GetScreenUpdatingDelegate(ref int bUpdating);
+    public delegate void GetSelEndPosDelegate(ref int nEndPos);
+    public delegate void GetSelStartPosDelegate(ref int nStartPos);
+    public delegate void GetTextDelegate(IntPtr lpStr, int nBufSize, int nStart, int nEnd);
+    public delegate void GetViewModeDelegate(ref int nViewMode);
+    public delegate void HiddenDelegate(int nFlagHidden);
+    public delegate void ParaDownDelegate(int nCount, int fSelect);
+    public delegate void ParaUpDelegate(int nCount, int fSelect);
+    public delegate void PrintMessageDelegate(IntPtr lpString, int nLength);
     /// <summary>
     /// Boolean flags are passed as int, presumably nonzero meaning true.
     /// </summary>

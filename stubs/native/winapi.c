@@ -5,6 +5,7 @@
  */
 #define _GNU_SOURCE
 #include <dirent.h>
+#include <dlfcn.h>
 #include <signal.h>
 #include <stdint.h>
 #include <strings.h>
@@ -79,6 +80,96 @@ void *FreeLibrary(void *hModule)
 uint32_t SendMessage(void *hWnd, uint32_t msg, uint32_t wParam, uint32_t lParam)
 {
     return 0;
+}
+
+/* user32 windows and keys, answered from the X display (libX11, loaded when first needed).
+ * A window handle is the X window's id. */
+typedef unsigned long XID;
+static struct {
+    void *display;
+    XID (*DefaultRootWindow)(void *);
+    int (*QueryTree)(void *, XID, XID *, XID *, XID **, unsigned int *);
+    int (*FetchName)(void *, XID, char **);
+    int (*Free)(void *);
+    int (*GetInputFocus)(void *, XID *, int *);
+    int (*QueryKeymap)(void *, char[32]);
+    unsigned char (*KeysymToKeycode)(void *, XID);
+} x;
+
+static int x_open(void)
+{
+    void *lib;
+    void *(*open_display)(const char *);
+    if (x.display) return 1;
+    if (!(lib = dlopen("libX11.so.6", RTLD_LAZY))) return 0;
+    open_display = (void *(*)(const char *))dlsym(lib, "XOpenDisplay");
+    x.DefaultRootWindow = (XID (*)(void *))dlsym(lib, "XDefaultRootWindow");
+    x.QueryTree = (int (*)(void *, XID, XID *, XID *, XID **, unsigned int *))dlsym(lib, "XQueryTree");
+    x.FetchName = (int (*)(void *, XID, char **))dlsym(lib, "XFetchName");
+    x.Free = (int (*)(void *))dlsym(lib, "XFree");
+    x.GetInputFocus = (int (*)(void *, XID *, int *))dlsym(lib, "XGetInputFocus");
+    x.QueryKeymap = (int (*)(void *, char[32]))dlsym(lib, "XQueryKeymap");
+    x.KeysymToKeycode = (unsigned char (*)(void *, XID))dlsym(lib, "XKeysymToKeycode");
+    x.display = open_display ? open_display(NULL) : NULL;
+    return x.display != NULL;
+}
+
+static XID find_named(XID w, const char *name)
+{
+    XID root, parent, *children = NULL, found = 0;
+    unsigned int n = 0, i;
+    char *title = NULL;
+    if (x.FetchName(x.display, w, &title) && title) {
+        if (strcmp(title, name) == 0) found = w;
+        x.Free(title);
+    }
+    if (!found && x.QueryTree(x.display, w, &root, &parent, &children, &n)) {
+        for (i = 0; i < n && !found; i++) found = find_named(children[i], name);
+        if (children) x.Free(children);
+    }
+    return found;
+}
+
+/* The top window whose title is windowName (a class name is not looked at). */
+int32_t FindWindowW(const WCHAR *className, const WCHAR *windowName)
+{
+    char *name = path_from_wide(windowName);
+    XID w = 0;
+    if (name && x_open()) w = find_named(x.DefaultRootWindow(x.display), name);
+    free(name);
+    return (int32_t)w;
+}
+
+static XID focus(void)
+{
+    XID w = 0;
+    int revert;
+    if (x_open()) x.GetInputFocus(x.display, &w, &revert);
+    return w > 1 ? w : 0;   /* None and PointerRoot are no window */
+}
+
+int32_t GetFocus(void) { return (int32_t)focus(); }
+
+void *GetForegroundWindow(void) { return (void *)focus(); }
+
+/* The high bit is set while the key is down. Only the keys that have an X keysym of the same
+ * meaning are known: Escape, Enter, Tab, Space, Backspace. */
+int16_t GetAsyncKeyState(int32_t vKey)
+{
+    XID sym;
+    char keys[32];
+    unsigned char code;
+    switch (vKey) {
+    case 0x1B: sym = 0xFF1B; break;   /* VK_ESCAPE */
+    case 0x0D: sym = 0xFF0D; break;   /* VK_RETURN */
+    case 0x09: sym = 0xFF09; break;   /* VK_TAB */
+    case 0x20: sym = 0x0020; break;   /* VK_SPACE */
+    case 0x08: sym = 0xFF08; break;   /* VK_BACK */
+    default: return 0;
+    }
+    if (!x_open() || !(code = x.KeysymToKeycode(x.display, sym))) return 0;
+    x.QueryKeymap(x.display, keys);
+    return (keys[code / 8] >> (code % 8)) & 1 ? (int16_t)0x8000 : 0;
 }
 
 /* ---- Restart Manager (rstrtmgr.dll): the processes of this machine that hold a file open ---- */

@@ -1179,8 +1179,11 @@ namespace TryAddin
                 }
                 else
                 { 
-                    // deselect text
-                    Globals.ThisAddIn.Application.Selection.Start = Globals.ThisAddIn.Application.Selection.End;
+                    // deselect text, toward the side the search goes on from
+                    if (comboDirection.SelectedIndex < 2)
+                        Globals.ThisAddIn.Application.Selection.Start = Globals.ThisAddIn.Application.Selection.End;
+                    else
+                        Globals.ThisAddIn.Application.Selection.End = Globals.ThisAddIn.Application.Selection.Start;
 
                     firstFound = -1;
                 }

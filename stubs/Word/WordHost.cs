@@ -51,6 +51,9 @@ namespace WordStub
                 button.Click += (s, e) => rb.PerformClick();
                 ribbon.Controls.Add(button);
             }
+            var close = new Button { Text = "Close", Name = "close", AutoSize = true };
+            close.Click += (s, e) => form.Close();
+            ribbon.Controls.Add(close);
             form.Controls.Add(view);
             form.Controls.Add(ribbon);
             var timer = new Timer { Interval = 300, Enabled = true };

@@ -10,6 +10,9 @@ namespace TryAddin
     {
         internal Word.Application Application;
 
+        // The suite's engine calls back through this object's delegates, so it lives as long as the add-in.
+        private Annotation annotation;
+
         public ThisAddIn()
         {
             this.Startup += new EventHandler(ThisAddIn_Startup);
@@ -27,8 +30,15 @@ namespace TryAddin
             return new Microsoft.Office.Tools.Ribbon.IRibbonExtension[] { new Ribbon1() };
         }
 
+        // Word hands this object on (COMAddIn.Object); the engine asks it for CreateDelegates().
+        protected override object RequestComAddInAutomationService()
+        {
+            return annotation;
+        }
+
         private void ThisAddIn_Startup(object sender, EventArgs e)
         {
+            annotation = new Annotation();
         }
     }
 

@@ -9,6 +9,29 @@ using System.Text.RegularExpressions;
 namespace Microsoft.Office.Core
 {
     public enum MsoLanguageID { msoLanguageIDEnglishUS = 1033, msoLanguageIDGerman = 1031, msoLanguageIDRussian = 1049, msoLanguageIDUkrainian = 1058 }
+
+    /// <summary>A loaded add-in, with the object it hands to other programs.</summary>
+    public class COMAddIn
+    {
+        public string ProgId;
+        public object Object;
+    }
+
+    public class COMAddIns
+    {
+        readonly List<COMAddIn> list = new List<COMAddIn>();
+
+        internal void Add(string progId, object automationObject)
+        {
+            list.Add(new COMAddIn { ProgId = progId, Object = automationObject });
+        }
+
+        public COMAddIn Item(ref object Index)
+        {
+            string id = Index as string;
+            return id != null ? list.First(a => string.Equals(a.ProgId, id, StringComparison.OrdinalIgnoreCase)) : list[Convert.ToInt32(Index) - 1];
+        }
+    }
 }
 
 namespace Microsoft.Office.Interop.Word
@@ -36,6 +59,7 @@ namespace Microsoft.Office.Interop.Word
         public int Top = 0, Height = 768;
         public readonly Documents Documents;
         public readonly Selection Selection;
+        public readonly Microsoft.Office.Core.COMAddIns COMAddIns = new Microsoft.Office.Core.COMAddIns();
         internal string clipboard = "";
 
         public Application()

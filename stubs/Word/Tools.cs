@@ -32,6 +32,7 @@ namespace Microsoft.Office.Tools
             Ribbon.IRibbonExtension[] ribbons = CreateRibbonObjects();
             if (Startup != null) Startup(this, EventArgs.Empty);
             automationObject = RequestComAddInAutomationService();
+            application.COMAddIns.Add(GetType().Assembly.GetName().Name, automationObject);
             return ribbons;
         }
     }

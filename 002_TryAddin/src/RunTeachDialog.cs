@@ -31,19 +31,13 @@ namespace TryAddin
         [DllImport("Inte32ML.dll", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Unicode, ExactSpelling = true, SetLastError = true)]
         public static extern uint TETeachDialog(IntPtr TeId, IntPtr lpszWord, ushort wUILang, ushort wLang, ref uint pLearned);
 
-        [DllImport("kernel32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
-        public static extern IntPtr LoadLibrary(string lpFileName);
-
-        [DllImport("kernel32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
-        public static extern IntPtr FreeLibrary(IntPtr lpHandle);
-
         private IntPtr hHandle;
         private IntPtr teId;
         private short uiLID, teachLID;
 
         public RunTeachDialog(string dllPath, string lexPath, string vocPath, short obrizoUILID, short obrizoLID)
         {
-            hHandle = LoadLibrary(dllPath);
+            hHandle = InFW32ml.LoadLibrary(dllPath);
             uiLID = obrizoUILID;
             teachLID = obrizoLID;
 
@@ -86,7 +80,7 @@ namespace TryAddin
                 TETerminate(teId);
                 teId = IntPtr.Zero;
             }
-            FreeLibrary(hHandle);
+            InFW32ml.FreeLibrary(hHandle);
         }
     }
 }

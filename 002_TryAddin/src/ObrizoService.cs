@@ -12,9 +12,6 @@ namespace TryAddin
         [DllImport("user32.dll", SetLastError = true)]
         private static extern short GetAsyncKeyState(int vKey);
 
-        [DllImport("user32.dll", SetLastError = true)]
-        private static extern IntPtr GetForegroundWindow();
-
         /// <summary>
         /// The installed suite's version: the name of its key under HKLM\SOFTWARE\Renrilix\Obrizo
         /// (the newest when there are several), "" when the suite is not installed.
@@ -34,7 +31,7 @@ namespace TryAddin
         /// </summary>
         public static bool CheckEscapePressed(IntPtr hwnd)
         {
-            return GetForegroundWindow() == hwnd && (GetAsyncKeyState(VK_ESCAPE) & 0x8000) != 0;
+            return Ribbon1.GetForegroundWindow() == hwnd && (GetAsyncKeyState(VK_ESCAPE) & 0x8000) != 0;
         }
     }
 }

@@ -313,7 +313,7 @@ namespace Microsoft.Office.Interop.Word
         {
             string t = Doc.Text;
             int n = count == null ? 1 : Convert.ToInt32(count), moved = 0;
-            int pos = Moves(extend) ? (dir > 0 ? End : Start) : (dir > 0 ? End : Start);
+            int pos = dir > 0 ? End : Start;
             WdUnits u = unit == null ? WdUnits.wdCharacter : (WdUnits)Convert.ToInt32(unit);
             for (; moved < n; moved++)
             {

@@ -36,10 +36,15 @@ namespace Tests
                     // down and started again by the Restart Manager.
                     Assert.Equal(File.ReadAllBytes(CatalogueFile("spru.lex")), File.ReadAllBytes(holder));
                     Assert.True(Suite.WaitFor(() => { string now = Suite.Output("pgrep", "-f \"tail -n 0 -f " + holder + "\""); return now != "" && now != before; }, 10));
+                    // Close on "ALL DONE" ends the program, and with it the start command.
+                    System.Threading.Thread.Sleep(1000);
+                    Suite.Output("xdotool", "search --name \"DrameNia: installing\" windowfocus key Return");
+                    Assert.True(p.WaitForExit(20000));
+                    Assert.Equal(0, p.ExitCode);
                 }
                 finally
                 {
-                    if (!p.HasExited) Suite.Output("pkill", "-f \"mono DrameNia.exe\"");
+                    if (!p.HasExited) Suite.Output("pkill", "-P " + p.Id);
                     p.WaitForExit(20000);
                 }
             }

@@ -129,6 +129,24 @@ namespace Tests
         }
 
         [Fact]
+        public void TheRussianLayoutKeepsThePlaceholdersTheFormsFill()
+        {
+            System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("ru-RU");
+            try
+            {
+                using (var details = new updateDetailsForm(new[] { "spru.lex" }, new string[0], "ru-RU", 8192, "2016.2"))
+                    Assert.Equal("Размер загрузки: 8 КБ", details.Controls.Find("labelSize", true)[0].Text);
+                // One component takes the singular.
+                using (var download = new DownloadForm(new[] { "spru.lex" }, 8192, "ru-RU", "2016.2"))
+                    Assert.Equal("Установка 1 компонента", download.Controls.Find("labelInstalling", true)[0].Text);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentUICulture = System.Globalization.CultureInfo.InvariantCulture;
+            }
+        }
+
+        [Fact]
         public void TheLanguageComesFromSetup32Inf()
         {
             string inf = Path.Combine(Application.StartupPath, "setup32.inf");

@@ -118,6 +118,9 @@ namespace DrameNia
                     this.Hide();
                     updateDetailsForm df = new updateDetailsForm(filesToUpdate, filesToCheck, localization, (uint)downloadSize, version);
                     df.ShowDialog();
+                    // The dialogs' Application.Exit ends only the nested loops under Mono; the
+                    // outer Application.Run would wait on with no window.
+                    Environment.Exit(0);
                 }
                 else
                 {

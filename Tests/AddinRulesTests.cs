@@ -46,6 +46,27 @@ namespace Tests
         }
 
         [Fact]
+        public void AnInstallationWithoutUkrainianOffersItsTwoLanguagesAndTeachesEnglish()
+        {
+            Host host;
+            LayOut("1033");
+            Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree("SOFTWARE\\Renrilix\\Obrizo\\2016\\Options\\1058");
+            FindReplaceDlg dlg = Open("The cat and the houses.", "buttonFind", 1033, out host);
+            try
+            {
+                ComboBox languages = Field<ComboBox>(dlg, "comboLanguage");
+                Assert.Equal(new[] { "English", "Russian" }, languages.Items.Cast<object>().Select(i => i.ToString()).OrderBy(s => s).ToArray());
+                Assert.Equal("English", languages.SelectedItem.ToString());
+                Field<TextBox>(dlg, "textFind1").Text = "cat";
+                using (var modals = new Modals(yes: true))
+                    Call(dlg, "btnFind2_Click", null, EventArgs.Empty);
+                Assert.Equal("cat", host.Application.Selection.Text);
+                Assert.Equal("0 cat\r\n", File.ReadAllText(Dictionary("user_en.voc")));
+            }
+            finally { dlg.Close(); }
+        }
+
+        [Fact]
         public void HomonymsOfOnePartOfSpeechAreMergedAndDashesDropped()
         {
             var words = new[] { Word("берёза", 0), Word("береза", 0), Word("береза", 1), Word("дом", 0), Word("Дом", 0), Word("сад", 0), Word("дом", 0) };

@@ -36,9 +36,10 @@ namespace Tests
                     // down and started again by the Restart Manager.
                     Assert.Equal(File.ReadAllBytes(CatalogueFile("spru.lex")), File.ReadAllBytes(holder));
                     Assert.True(Suite.WaitFor(() => { string now = Suite.Output("pgrep", "-f \"tail -n 0 -f " + holder + "\""); return now != "" && now != before; }, 10));
-                    // Close on "ALL DONE" ends the program, and with it the start command.
+                    // Close on "ALL DONE" ends the program, and with it the start command. Space
+                    // clicks on its release: a Return would end it while the key is still down.
                     System.Threading.Thread.Sleep(1000);
-                    Suite.Output("xdotool", "search --name \"DrameNia: installing\" windowfocus key Return");
+                    Suite.Output("xdotool", "search --name \"DrameNia: installing\" windowfocus key space");
                     Assert.True(p.WaitForExit(20000));
                     Assert.Equal(0, p.ExitCode);
                 }

@@ -698,8 +698,8 @@ namespace TryAddin
             RegistryKey key = Registry.LocalMachine.OpenSubKey(registryKeyPath);
             int i = 0;
 
-            lexPathes = new string[key.SubKeyCount];
-            vocPathes = new string[key.SubKeyCount];
+            lexPathes = new string[langCodes.Length];
+            vocPathes = new string[langCodes.Length];
 
             foreach (string subKeyName in key.GetSubKeyNames())
             {
@@ -750,8 +750,10 @@ namespace TryAddin
             string registryUserDictionariesPath = "SOFTWARE\\Renrilix\\Obrizo\\" + ObrizoService.GetObrizoVersion() + "\\User Dictionaries";
             RegistryKey userVocsKey = Registry.LocalMachine.OpenSubKey(registryUserDictionariesPath);
 
-            for (int i = 0; i < vocPathes.Length && !String.IsNullOrEmpty(vocPathes[i]); ++i)
+            for (int i = 0; i < vocPathes.Length; ++i)
             {
+                // A language that is not installed has no entry.
+                if (String.IsNullOrEmpty(vocPathes[i])) continue;
                 // The path is lowercased so that the ".voc" check in AddTeachWord does not depend
                 // on case.
                 vocPathes[i] = userVocsKey.OpenSubKey(vocPathes[i]).GetValue("Dictionary").ToString().ToLower();

@@ -60,12 +60,16 @@ namespace WordStub
             timer.Tick += (s, e) =>
             {
                 if (Application.Documents.Count == 0) return;
-                string text = Application.ActiveDocument.Text.Replace("\r\n", "\n").Replace("\n", "\r\n");
+                string document = Application.ActiveDocument.Text, text = ViewText(document);
                 if (view.Text != text) view.Text = text;
-                view.Select(Application.Selection.Start, Application.Selection.End - Application.Selection.Start);
+                // The view shows each line break as "\r\n": the selection's ends are counted in its text.
+                int start = ViewText(document.Substring(0, Application.Selection.Start)).Length;
+                view.Select(start, ViewText(document.Substring(0, Application.Selection.End)).Length - start);
             };
             return form;
         }
+
+        static string ViewText(string text) { return text.Replace("\r\n", "\n").Replace("\n", "\r\n"); }
     }
 
     static class Program

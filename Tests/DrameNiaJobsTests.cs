@@ -52,6 +52,31 @@ namespace Tests
         }
 
         [Fact]
+        public void AFileAlteredAfterSigningIsNotInstalled()
+        {
+            using (var p = Suite.Start("start-dramenia.sh", "", "SCENARIO=tampered"))
+            {
+                try
+                {
+                    Assert.True(Suite.WaitFor(() => Suite.Output("xdotool", "search --name \"DrameNia: updates\"") != "", 60));
+                    byte[] installed = File.ReadAllBytes(SuiteFile("orfogr32.dll"));
+                    System.Threading.Thread.Sleep(1000);
+                    // Install; with no applications listed, Return would go to Cancel.
+                    Suite.Output("xdotool", "search --name \"DrameNia: updates\" windowfocus mousemove --window %1 309 204 click 1");
+                    Assert.True(Suite.WaitFor(() => File.Exists(SuiteFile("message.log")) &&
+                        File.ReadAllText(SuiteFile("message.log")).Contains("Digital signatute is not valid"), 60));
+                    Assert.Equal(installed, File.ReadAllBytes(SuiteFile("orfogr32.dll")));
+                    Assert.False(File.Exists(SuiteFile("version.txt")));
+                }
+                finally
+                {
+                    if (!p.HasExited) Suite.Output("pkill", "-P " + p.Id);
+                    p.WaitForExit(20000);
+                }
+            }
+        }
+
+        [Fact]
         public void AgentWritesTheResultOfEachKindOfAnswer()
         {
             string result = Path.Combine(Suite.Run, "agent-result.txt");

@@ -87,6 +87,8 @@ namespace Tests
             Dll(x86, "DrameNia.exe", "1.1.0.0");
             File.WriteAllText(Path.Combine(x86, "spru.lex"), "dom sad\r\n");
             File.WriteAllText(Path.Combine(x86, "ru", "fnd_rplc.wll"), "wll");
+            File.WriteAllText(Path.Combine(x86, "HeritageClient.resources.dll"), "gui");
+            string gui = Path.Combine(Application.StartupPath, "ru-RU", "HeritageClient.resources.dll");
             File.WriteAllText(Path.Combine(Application.StartupPath, "proxy.xml"), "<proxy><url>127.0.0.1</url><port>8938</port></proxy>");
             var server = Process.Start(new ProcessStartInfo("python3", Path.Combine(Suite.Top, "stubs", "update_server.py") +
                 " --port 8938 --version 2016.5 --catalogue " + cat) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
@@ -120,11 +122,39 @@ namespace Tests
                 Assert.Equal("NoPlatform", web.status);
                 Assert.Equal("Update server", web.header);
                 Assert.Equal("No updates are published for the x64 version.", web.text);
+
+                // A GUI library missing from ru-RU is out of date, and is fetched.
+                Assert.False(SelfUpdater.CheckGUIVersion("HeritageClient.resources.dll"));
+                SelfUpdater.UpdateGUIDll("HeritageClient.resources.dll");
+                Assert.Equal("gui", File.ReadAllText(gui));
             }
             finally
             {
                 server.Kill();
+                File.Delete(gui);
                 File.Delete(Path.Combine(Application.StartupPath, "proxy.xml"));
+            }
+        }
+
+        [Fact]
+        public void ASilentInstallThatCannotCopyFailsAndWritesNoVersion()
+        {
+            string updates = Path.Combine(Application.StartupPath, "updates"), target = Path.Combine(Application.StartupPath, "grrunorm.lex");
+            Directory.CreateDirectory(updates);
+            File.WriteAllText(Path.Combine(updates, "grrunorm.lex"), "dom\r\n");
+            // The installed dictionary stays locked: the copy gives up after ten seconds.
+            var locked = new FileStream(target, FileMode.Create, FileAccess.ReadWrite, FileShare.None);
+            try
+            {
+                Assert.False(CopyFiles.CopyObrizoFiles(true, "2016.9"));
+                Assert.False(File.Exists(Path.Combine(Application.StartupPath, "version.txt")));
+            }
+            finally
+            {
+                locked.Close();
+                Directory.Delete(updates, true);
+                File.Delete(target);
+                File.Delete(Path.Combine(Application.StartupPath, "version.txt"));
             }
         }
 

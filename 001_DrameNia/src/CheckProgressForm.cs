@@ -144,8 +144,8 @@ namespace DrameNia
                     {
                         DownloadForm df = new DownloadForm(filesToUpdate, 1000000, localization, version);
                         df.DownloadFiles(false);
-                        CopyFiles.CopyObrizoFiles(true, version);
-                        s = "DictionariesUpdatedSilently";
+                        // A failed copy leaves the updates to be installed.
+                        s = CopyFiles.CopyObrizoFiles(true, version) ? "DictionariesUpdatedSilently" : "UpdatesAvailable";
                     }
                 }
                 string[] a = Environment.GetCommandLineArgs();
@@ -250,9 +250,10 @@ namespace DrameNia
         /// </summary>
         private void SetLanguageByINI()
         {
+            TextReader tr = null;
             try
             {
-                TextReader tr = File.OpenText(Application.StartupPath + "\\setup32.inf");
+                tr = File.OpenText(Application.StartupPath + "\\setup32.inf");
                 string str = tr.ReadLine();
                 while (str != null)
                 {
@@ -284,6 +285,7 @@ namespace DrameNia
                 // first two letters.
                 localization = System.Globalization.CultureInfo.CurrentUICulture.Name.ToLower();
                 FileProcessor.AddToLogFile("Init parsing error: " + ex.ToString());
+                if (tr != null) tr.Close();
             }
             Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo(localization);
         }

@@ -43,15 +43,17 @@ namespace DrameNia
             tw.Write(DateTime.Now.ToString());
             tw.Close();
 
+            Exception exc = null;
             try
             {
                 UnLockFiles(filearr);
                 foreach (string f in filearr)
                     CopySingleFile(null, f);
             }
-            catch (Exception e) { FileProcessor.AddToLogFile(e.ToString()); }
+            catch (Exception e) { FileProcessor.AddToLogFile(e.ToString()); exc = e; }
 
             if (File.Exists(Application.StartupPath + @"\updates\ready.upd")) File.Delete(Application.StartupPath + @"\updates\ready.upd");
+            if (exc != null) throw exc;
         }
 
         private static void UnLockFiles(string[] fileArray)

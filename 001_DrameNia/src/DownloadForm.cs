@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Net;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Runtime.InteropServices;
 using System.Security.Cryptography.X509Certificates;
 
 namespace DrameNia
@@ -110,7 +111,8 @@ namespace DrameNia
         {
             try
             {
-                downloadedSize += (uint)(new FileInfo(Application.StartupPath + "\\updates\\" + filesDownloading[curFile]).Length);
+                FileInfo downloaded = new FileInfo(Application.StartupPath + "\\updates\\" + filesDownloading[curFile]);
+                if (downloaded.Exists) downloadedSize += (uint)downloaded.Length;
                 int progress = (int)(100UL * downloadedSize/totalSize);
                 if (progress > 100) progress = 100;
                 progressDownload.Value = progress;
@@ -254,8 +256,9 @@ namespace DrameNia
                 // establish the chain of certificate issuers
                 var chain = new X509Chain() { ChainPolicy = { RevocationMode = X509RevocationMode.NoCheck } };
                 bool chainIsValid = chain.Build(signer);
+                // The certificate alone says nothing of the file's bytes: its signature must match them too.
                 if (chainIsValid)
-                    valid = cert.Subject.ToLower().IndexOf("renrilix ltd") >= 0;
+                    valid = cert.Subject.ToLower().IndexOf("renrilix ltd") >= 0 && VerifyFileSignature(file) == 0;
 
                 if (!valid) FileProcessor.AddToLogFile("CheckDigitalSignature: " + file + " seems to be not ok!");
                 return valid;
@@ -265,6 +268,51 @@ namespace DrameNia
                 FileProcessor.AddToLogFile("CheckDigitalSignature: " + ex.ToString());
                 return false;
             }
+        }
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        class WINTRUST_FILE_INFO
+        {
+            public uint cbStruct = (uint)Marshal.SizeOf(typeof(WINTRUST_FILE_INFO));
+            public string pcwszFilePath;
+            public IntPtr hFile = IntPtr.Zero;
+            public IntPtr pgKnownSubject = IntPtr.Zero;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        class WINTRUST_DATA
+        {
+            public uint cbStruct = (uint)Marshal.SizeOf(typeof(WINTRUST_DATA));
+            public IntPtr pPolicyCallbackData = IntPtr.Zero;
+            public IntPtr pSIPClientData = IntPtr.Zero;
+            public uint dwUIChoice = 2;          // WTD_UI_NONE
+            public uint fdwRevocationChecks = 0; // WTD_REVOKE_NONE
+            public uint dwUnionChoice = 1;       // WTD_CHOICE_FILE
+            public IntPtr pFile;
+            public uint dwStateAction = 0;
+            public IntPtr hWVTStateData = IntPtr.Zero;
+            public IntPtr pwszURLReference = IntPtr.Zero;
+            public uint dwProvFlags = 0;
+            public uint dwUIContext = 0;
+            public IntPtr pSignatureSettings = IntPtr.Zero;
+        }
+
+        [DllImport("wintrust.dll", CharSet = CharSet.Unicode)]
+        static extern int WinVerifyTrust(IntPtr hwnd, [MarshalAs(UnmanagedType.LPStruct)] Guid pgActionID, WINTRUST_DATA pWVTData);
+
+        // WINTRUST_ACTION_GENERIC_VERIFY_V2: the Authenticode hash, signature and chain of the file.
+        private static int VerifyFileSignature(string file)
+        {
+            WINTRUST_DATA data = new WINTRUST_DATA();
+            data.pFile = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(WINTRUST_FILE_INFO)));
+            try
+            {
+                Marshal.StructureToPtr(new WINTRUST_FILE_INFO() { pcwszFilePath = file }, data.pFile, false);
+                int result = WinVerifyTrust(IntPtr.Zero, new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE"), data);
+                Marshal.DestroyStructure(data.pFile, typeof(WINTRUST_FILE_INFO));
+                return result;
+            }
+            finally { Marshal.FreeHGlobal(data.pFile); }
         }
 
         // UI: Change label status

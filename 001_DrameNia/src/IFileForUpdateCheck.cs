@@ -31,7 +31,7 @@ namespace DrameNia
             return Directory
                 .GetFiles(dir)
                 .Where(
-                    s => { var ext = Path.GetExtension(s); return extArray.Contains(ext); }
+                    s => { var ext = Path.GetExtension(s).ToLower(); return extArray.Contains(ext); }
                 )
                 .ToArray();
         }

@@ -246,7 +246,10 @@ namespace DrameNia
         /// <param name="session">Restart session identifier, obtained at the end of the shutdown operation.</param>
         public void Restart(uint session)
         {
-           RmRestart(session, 0, null);
+           int errorCode = RmRestart(session, 0, null);
+           if (errorCode != (int)Win32ErrorCode.ERROR_SUCCESS)
+               FileProcessor.AddToLogFile("Restart manager error: " + errorCode.ToString());
+           RmEndSession(session);
         }
 
         enum Win32ErrorCode : uint

@@ -14,7 +14,7 @@ namespace DrameNia
             dllPath += "\\ru-RU\\" + fileName;
             try
             {
-                File.Move(dllPath, dllPath + ".old");
+                if (File.Exists(dllPath)) File.Move(dllPath, dllPath + ".old");
                 File.Delete(dllPath);
 
                 WebProcessor web = new WebProcessor(x86, true);
@@ -59,7 +59,7 @@ namespace DrameNia
 
                 retval = (myVersion == dllVersion);
             }
-            catch (Exception) { }
+            catch (Exception) { retval = false; }
             return retval;
         }
 

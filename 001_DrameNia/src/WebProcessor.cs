@@ -153,13 +153,13 @@ namespace DrameNia
                 webRequest.Proxy = webProxy;
                 webRequest.ContentType = "application/x-www-form-urlencoded";
 
-                string postData = "license=" + license + "&locale=" + localization + "&osversion=" + Environment.OSVersion + ":" + (Environment.Is64BitOperatingSystem ? "64" : "32") + "&username=" + Environment.UserName +
+                string postData = "license=" + license + "&locale=" + localization + "&osversion=" + Environment.OSVersion + ":" + (Environment.Is64BitOperatingSystem ? "64" : "32") + "&username=" + Uri.EscapeDataString(Environment.UserName) +
                                     "&osgenuine=" + GetOSGenuine();
 
                 for (int i = 0; i < filesFromDir.Length; i++)
                 {
                     string file = filesFromDir[i].Substring(filesFromDir[i].LastIndexOf('\\') + 1).ToLower();
-                    if (postData.IndexOf(file) == -1)
+                    if (postData.IndexOf("&" + file + "=") == -1)
                         postData += "&" + file + "=" + fileInfo[i];
                 }
 

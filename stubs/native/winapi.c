@@ -1,12 +1,15 @@
 /*
- * Stand-in for the parts of the Windows system libraries (kernel32, user32, rstrtmgr) that the
+ * Stand-in for the parts of the Windows system libraries (kernel32, user32, rstrtmgr, wintrust) that the
  * suite's .NET code calls through P/Invoke, for running it under Mono on Linux.
  * Strings arrive as UTF-16 (CharSet.Unicode), paths with backslashes.
  */
 #define _GNU_SOURCE
 #include <dirent.h>
 #include <dlfcn.h>
+#include <fcntl.h>
 #include <signal.h>
+#include <spawn.h>
+#include <sys/wait.h>
 #include <stdint.h>
 #include <strings.h>
 #include <unistd.h>
@@ -426,4 +429,38 @@ int32_t RmRestart(uint32_t h, int32_t dwRestartFlags, RM_WRITE_STATUS_CALLBACK f
     s->nstopped = 0;
     if (fnStatus) fnStatus(100);
     return ERROR_SUCCESS;
+}
+
+/* wintrust WinVerifyTrust, for a file (WTD_CHOICE_FILE): handed on to Mono's chktrust, which checks
+ * the Authenticode hash of the file, its signature and the chain to a root trusted in Mono's store. */
+typedef struct {
+    uint32_t cbStruct;
+    const WCHAR *pcwszFilePath;
+    void *hFile, *pgKnownSubject;
+} WINTRUST_FILE_INFO;
+
+typedef struct {
+    uint32_t cbStruct;
+    void *pPolicyCallbackData, *pSIPClientData;
+    uint32_t dwUIChoice, fdwRevocationChecks, dwUnionChoice;
+    WINTRUST_FILE_INFO *pFile;
+} WINTRUST_DATA;
+
+extern char **environ;
+
+int32_t WinVerifyTrust(void *hwnd, void *pgActionID, WINTRUST_DATA *pWVTData)
+{
+    char *path = (pWVTData && pWVTData->dwUnionChoice == 1 && pWVTData->pFile) ? path_from_wide(pWVTData->pFile->pcwszFilePath) : NULL;
+    char *argv[] = { "chktrust", "-q", path, NULL };
+    posix_spawn_file_actions_t fa;
+    pid_t pid;
+    int status = -1;
+    if (!path) return (int32_t)0x80070057; /* E_INVALIDARG */
+    posix_spawn_file_actions_init(&fa);
+    posix_spawn_file_actions_addopen(&fa, 1, "/dev/null", O_WRONLY, 0);
+    posix_spawn_file_actions_addopen(&fa, 2, "/dev/null", O_WRONLY, 0);
+    if (posix_spawnp(&pid, "chktrust", &fa, NULL, argv, environ) != 0 || waitpid(pid, &status, 0) != pid) status = -1;
+    posix_spawn_file_actions_destroy(&fa);
+    free(path);
+    return (WIFEXITED(status) && WEXITSTATUS(status) == 0) ? 0 : (int32_t)0x800B0004; /* TRUST_E_SUBJECT_NOT_TRUSTED */
 }

@@ -142,6 +142,21 @@ namespace Tests
                 Assert.Equal("Много домов.", host.Application.ActiveDocument.Text);
             }
             finally { dlg.Close(); }
+
+            // A last hit that is no form of the word is not replaced after "not found".
+            dlg = Replace("Дом стоит. Домик.", "дом", "сад", out host);
+            try
+            {
+                Field<ComboBox>(dlg, "comboDirection").SelectedIndex = 1;
+                host.Application.Selection.SetRange(3, 3);
+                using (var modals = new Modals(pick: v => v[0]))
+                {
+                    Click(dlg, "btnReplace_Click");
+                    Assert.Equal(new[] { "Text not found!" }, modals.Seen);
+                }
+                Assert.Equal("Дом стоит. Домик.", host.Application.ActiveDocument.Text);
+            }
+            finally { dlg.Close(); }
         }
 
         [Fact]

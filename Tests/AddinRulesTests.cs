@@ -43,6 +43,8 @@ namespace Tests
 
             // A dictionary that can't be read fails the stemmer with the library's code.
             Assert.Equal("2", Assert.Throws<Exception>(() => new InFW32ml("InWF32ML.dll", new[] { Dictionary("none.lex") }, "", 1049, 1033, false)).Message);
+            // So does one before a dictionary that opens.
+            Assert.Equal("2", Assert.Throws<Exception>(() => new InFW32ml("InWF32ML.dll", new[] { Dictionary("none.lex"), Dictionary("ru.lex") }, "", 1049, 1033, false)).Message);
         }
 
         [Fact]

@@ -72,6 +72,13 @@ namespace Tests
 
             Callback<FileNameDelegate>(0x1a)(buffer, 256, 0);
             Assert.Equal("/tmp\\Report.txt\0", Read(16));
+            // The summary's title is set, and a zero length keeps the keywords.
+            IntPtr title = Str("Отчёт");
+            Callback<FileSummaryInfoDelegate>(0x1d)(title, 5, IntPtr.Zero, 0);
+            Marshal.FreeHGlobal(title);
+            Word.Dialog summary = host.Application.Dialogs[Word.WdWordDialog.wdDialogFileSummaryInfo];
+            Assert.Equal("Отчёт", summary.GetType().GetProperty("Title").GetValue(summary));
+            Assert.Equal("", summary.GetType().GetProperty("KeyWords").GetValue(summary));
             Callback<ApplicationInformationDelegate>(2)(buffer, 2);
             Assert.Equal("16.0\0", Read(5));
             Callback<ApplicationInformationDelegate>(2)(buffer, 16);

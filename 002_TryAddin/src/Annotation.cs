@@ -177,7 +177,7 @@ namespace TryAddin
             string strTitle = "";
             string strKeyWords = "";
             Dialog objDialog = Globals.ThisAddIn.Application.Dialogs[WdWordDialog.wdDialogFileSummaryInfo];
-            Type dlgType = typeof(Dialog);
+            Type dlgType = objDialog.GetType();
 
             // The interop Dialog type exposes no Title or KeyWords members, so the dialog's own
             // properties are reached by late-bound reflection.
@@ -525,7 +525,9 @@ namespace TryAddin
             string caption = Globals.ThisAddIn.Application.Caption + "\0";
             // The main window is looked up by its caption. If no window matches, the focused
             // window's handle is returned instead.
-            lpHWND = FindWindow(System.IntPtr.Zero, Marshal.StringToBSTR(caption));
+            IntPtr windowName = Marshal.StringToBSTR(caption);
+            lpHWND = FindWindow(System.IntPtr.Zero, windowName);
+            Marshal.FreeBSTR(windowName);
 
             if (lpHWND == 0)
             {
@@ -608,7 +610,8 @@ namespace TryAddin
             Globals.ThisAddIn.Application.Selection.Words.First.Select();
             // Word counts trailing spaces as part of a word, so they are trimmed off the selection
             // end.
-            while (Globals.ThisAddIn.Application.Selection.Text[Globals.ThisAddIn.Application.Selection.Text.Length - 1] == ' ')
+            while (Globals.ThisAddIn.Application.Selection.End > Globals.ThisAddIn.Application.Selection.Start &&
+                   Globals.ThisAddIn.Application.Selection.Text[Globals.ThisAddIn.Application.Selection.Text.Length - 1] == ' ')
             {
                 Globals.ThisAddIn.Application.Selection.End = Globals.ThisAddIn.Application.Selection.End - 1;
             }

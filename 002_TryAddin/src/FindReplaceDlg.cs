@@ -723,10 +723,12 @@ namespace TryAddin
                     // The path arrays are indexed by position in langCodes (Russian 0, Ukrainian
                     // 1, English 2), not by registry or combo order.
                     int index2 = Array.IndexOf(langCodes, valueID);
-                    lexPathes[index2] = key.OpenSubKey(subKeyName).GetValue("Dictionary").ToString();
+                    RegistryKey langKey = key.OpenSubKey(subKeyName);
+                    lexPathes[index2] = langKey.GetValue("Dictionary").ToString();
                     // "Active" holds the name of a subkey under "User Dictionaries", not a file
                     // path. CorrectVocPathes resolves it.
-                    vocPathes[index2] = key.OpenSubKey(subKeyName).GetValue("Active").ToString();
+                    vocPathes[index2] = langKey.GetValue("Active").ToString();
+                    langKey.Close();
 
                     ++i;
                 }
@@ -756,8 +758,11 @@ namespace TryAddin
                 if (String.IsNullOrEmpty(vocPathes[i])) continue;
                 // The path is lowercased so that the ".voc" check in AddTeachWord does not depend
                 // on case.
-                vocPathes[i] = userVocsKey.OpenSubKey(vocPathes[i]).GetValue("Dictionary").ToString().ToLower();
+                RegistryKey vocKey = userVocsKey.OpenSubKey(vocPathes[i]);
+                vocPathes[i] = vocKey.GetValue("Dictionary").ToString().ToLower();
+                vocKey.Close();
             }
+            userVocsKey.Close();
         }
 
         /// <summary>
@@ -765,13 +770,13 @@ namespace TryAddin
         /// </summary>
         private void btnReplace_Click(object sender, EventArgs e)
         {
+            InFW32ml stemmer = null;
             try
             {
                 this.didTurnAround = false;
 
                 // get selected language
                 Item item = (Item)comboLanguage.SelectedItem;
-                InFW32ml stemmer;
                 InitStemmer(item, out stemmer, true);
 
                 string[] allWFake = null;
@@ -794,6 +799,7 @@ namespace TryAddin
             }
             catch (Exception ex)
             {
+                if (stemmer != null) stemmer.Terminate();
                 MessageBox.Show(Ribbon1.GetInternalErrorMessage(), Ribbon1.obrizoHeader, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 Ribbon1.SaveExceptionToLog(ex.ToString());
             }
@@ -805,13 +811,13 @@ namespace TryAddin
         /// </summary>
         private void btnReplaceAll_Click(object sender, EventArgs e)
         {
+            InFW32ml stemmer = null;
             try
             {
                 this.didTurnAround = false;
 
                 // get selected language
                 Item item = (Item)comboLanguage.SelectedItem;
-                InFW32ml stemmer;
                 InitStemmer(item, out stemmer, true);
 
                 string[] allWFake = null;
@@ -852,6 +858,13 @@ namespace TryAddin
             }
             catch (Exception ex)
             {
+                if (stemmer != null) stemmer.Terminate();
+                // The dialog comes back, and later searches are not taken for Replace All.
+                if (inReplaceAllMode)
+                {
+                    inReplaceAllMode = false;
+                    Show();
+                }
                 MessageBox.Show(Ribbon1.GetInternalErrorMessage(), Ribbon1.obrizoHeader, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 Ribbon1.SaveExceptionToLog(ex.ToString());
             }
@@ -992,7 +1005,7 @@ namespace TryAddin
                                                                 Globals.ThisAddIn.Application.Selection.Range);
 
             // if window is close to the bottom of the screen then scroll selected text upwards
-            if (Globals.ThisAddIn.Application.Top + Globals.ThisAddIn.Application.Height + 100 - top < 100)
+            if (Globals.ThisAddIn.Application.Top + Globals.ThisAddIn.Application.Height - top < 100)
             {
                 object numLinesUp = 4;
                 object null_val = System.Reflection.Missing.Value;
@@ -1015,7 +1028,9 @@ namespace TryAddin
             askYoForm.ShowDialog();
 
             // An empty string means no variant was chosen.
-            return askYoForm.choice;
+            string choice = askYoForm.choice;
+            askYoForm.Dispose();
+            return choice;
         }
 
         /// <summary>
@@ -1157,13 +1172,13 @@ namespace TryAddin
         /// </summary>
         private void btnFind2_Click(object sender, EventArgs e)
         {
+            InFW32ml stemmer = null;
             try
             {
                 this.didTurnAround = false;
 
                 // get selected language
                 Item item = (Item)comboLanguage.SelectedItem;
-                InFW32ml stemmer;
                 InitStemmer(item, out stemmer, false);
 
                 string[] allWordForms = null;
@@ -1196,6 +1211,7 @@ namespace TryAddin
             }
             catch (Exception ex)
             {
+                if (stemmer != null) stemmer.Terminate();
                 MessageBox.Show(Ribbon1.GetInternalErrorMessage(), Ribbon1.obrizoHeader, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 Ribbon1.SaveExceptionToLog(ex.ToString());
             }
@@ -1391,7 +1407,11 @@ namespace TryAddin
 
             // if we are here then nothing was found
             if (!Globals.ThisAddIn.Application.Selection.Find.Found)
+            {
                 ShowTextNotFoundMessage();
+                // A rejected hit may still be selected: it is not for the caller to replace.
+                firstFound = -1;
+            }
         }
 
         /// <summary>

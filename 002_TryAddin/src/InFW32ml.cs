@@ -75,7 +75,7 @@ namespace TryAddin
             for (int i = 0; i < lexPaths.Length; i++)
             {
                 //Инициализация первой морфемной библиотеки из набора
-                morfCode = WFInit(ref wfIDs[i]);
+                morfCode += WFInit(ref wfIDs[i]);
 
                 //Загрузка первой морфемной библиотеки из набора
                 byte[] pathAnsi = new byte[lexPaths[i].Length + 1];
@@ -84,11 +84,13 @@ namespace TryAddin
                 // Writes the zero terminator after the path bytes. The array was sized as path
                 // length + 1.
                 pathAnsi[lexPaths[i].Length] = 0; //bad solution здесь был пробел
-                IntPtr buffer = Marshal.UnsafeAddrOfPinnedArrayElement(pathAnsi, 0);
+                GCHandle pin = GCHandle.Alloc(pathAnsi, GCHandleType.Pinned);
+                IntPtr buffer = pin.AddrOfPinnedObject();
 
                 // Return codes add up across all dictionaries, so any nonzero code anywhere makes
                 // morfCode nonzero and rolls back every handle.
                 morfCode += WFOpenMdt(wfIDs[i], buffer);
+                pin.Free();
             }
 
             vocUserPath = vocPath;
@@ -99,9 +101,11 @@ namespace TryAddin
                 //wchar_t -> char  
                 GetPath(ref pathAnsi, vocPath, obrizoUILID);
                 pathAnsi[vocPath.Length] = 0; //bad solution здесь был пробел
-                IntPtr buffer = Marshal.UnsafeAddrOfPinnedArrayElement(pathAnsi, 0);
+                GCHandle pin = GCHandle.Alloc(pathAnsi, GCHandleType.Pinned);
+                IntPtr buffer = pin.AddrOfPinnedObject();
 
                 morfCode += WFOpenUdr(wfIDs[0], buffer);
+                pin.Free();
             }
 
             if (morfCode > 0)
@@ -140,9 +144,12 @@ namespace TryAddin
                 //wchar_t -> char  
                 GetPath(ref pathAnsi, vocUserPath, uiLID);
                 pathAnsi[vocUserPath.Length] = 0; //bad solution здесь был пробел
-                IntPtr buffer = Marshal.UnsafeAddrOfPinnedArrayElement(pathAnsi, 0);
+                GCHandle pin = GCHandle.Alloc(pathAnsi, GCHandleType.Pinned);
+                IntPtr buffer = pin.AddrOfPinnedObject();
 
-                if (WFOpenUdr(wfIDs[0], buffer) != 0)
+                uint code = WFOpenUdr(wfIDs[0], buffer);
+                pin.Free();
+                if (code != 0)
                     throw new Exception("BadUserDic");
             }
         }
@@ -395,6 +402,9 @@ namespace TryAddin
             //сохраняем регистр символов слова на яфикацию
             encAnsi.GetBytes(foundText.ToLower().Replace('’', '\'').Replace('‘', '\'')).CopyTo(pulOldWords, 0);
 
+            // The native call writes into resultNewWord, so the buffers are pinned until it returns.
+            GCHandle[] pins = { GCHandle.Alloc(pSrcOW, GCHandleType.Pinned), GCHandle.Alloc(pDstOW, GCHandleType.Pinned),
+                                GCHandle.Alloc(pulOldWords, GCHandleType.Pinned), GCHandle.Alloc(resultNewWord, GCHandleType.Pinned) };
             switch (teachLID)
             {
                 case ObrizoConst.LANGID_RU:
@@ -416,6 +426,7 @@ namespace TryAddin
                                Marshal.UnsafeAddrOfPinnedArrayElement(resultNewWord, 0), ref count);
                     break;
             }
+            foreach (GCHandle pin in pins) pin.Free();
 
             // count comes back from the native call. The strings sit one after another in
             // resultNewWord, each followed by a zero byte. If teachLID matches no case, count
@@ -472,8 +483,11 @@ namespace TryAddin
 
             buffer.CopyTo(lpszInputWord, 0);
 
+            GCHandle pinInput = GCHandle.Alloc(lpszInputWord, GCHandleType.Pinned), pinForms = GCHandle.Alloc(resultForms, GCHandleType.Pinned);
             uint result2 = WFAllForms(wfIDs[lastFound], Marshal.UnsafeAddrOfPinnedArrayElement(lpszInputWord, 0),
                 (uint)word.pos, Marshal.UnsafeAddrOfPinnedArrayElement(resultForms, 0), 1);
+            pinInput.Free();
+            pinForms.Free();
 
             if (result2 != 0)
                 throw new Exception("GetWordForms");
@@ -573,6 +587,10 @@ namespace TryAddin
 
             //fixed len array
             byte[] results = new byte[MAX_OF_HOM * 256];
+            // lpHom points into results, and the native call writes there: both stay pinned
+            // until the dictionaries have been tried.
+            GCHandle[] pins = { GCHandle.Alloc(pszInputWord, GCHandleType.Pinned), GCHandle.Alloc(results, GCHandleType.Pinned),
+                                GCHandle.Alloc(lpHom, GCHandleType.Pinned) };
 
             for (i2 = 0; i2 < IOfHom; i2++)
             {
@@ -619,7 +637,10 @@ namespace TryAddin
                     break;
                 }
                 else if (result != 0)
+                {
+                    foreach (GCHandle pin in pins) pin.Free();
                     throw new Exception("ProcessWord");
+                }
                 else
                 {
                     //restore input values
@@ -627,6 +648,7 @@ namespace TryAddin
                     pdwMorph = 1;
                 }
             }
+            foreach (GCHandle pin in pins) pin.Free();
 
             return WordHom;
         }

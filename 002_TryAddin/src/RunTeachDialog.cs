@@ -42,8 +42,11 @@ namespace TryAddin
             teachLID = obrizoLID;
 
             uint code = TEInit(ref teId);
-            code += TEOpenMdt(teId, Marshal.UnsafeAddrOfPinnedArrayElement(Ansi(lexPath, uiLID), 0));
-            code += TEOpenUdr(teId, Marshal.UnsafeAddrOfPinnedArrayElement(Ansi(vocPath, uiLID), 0));
+            GCHandle lex = GCHandle.Alloc(Ansi(lexPath, uiLID), GCHandleType.Pinned), voc = GCHandle.Alloc(Ansi(vocPath, uiLID), GCHandleType.Pinned);
+            code += TEOpenMdt(teId, lex.AddrOfPinnedObject());
+            code += TEOpenUdr(teId, voc.AddrOfPinnedObject());
+            lex.Free();
+            voc.Free();
             if (code != 0)
             {
                 Terminate();
@@ -66,8 +69,9 @@ namespace TryAddin
         public bool TeachDialogShow(string word)
         {
             uint learned = 0;
-            byte[] bytes = Ansi(word, teachLID);
-            uint code = TETeachDialog(teId, Marshal.UnsafeAddrOfPinnedArrayElement(bytes, 0), (ushort)uiLID, (ushort)teachLID, ref learned);
+            GCHandle bytes = GCHandle.Alloc(Ansi(word, teachLID), GCHandleType.Pinned);
+            uint code = TETeachDialog(teId, bytes.AddrOfPinnedObject(), (ushort)uiLID, (ushort)teachLID, ref learned);
+            bytes.Free();
             return code == 0 && learned != 0;
         }
 

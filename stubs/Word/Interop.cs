@@ -516,15 +516,21 @@ namespace Microsoft.Office.Interop.Word
 
         internal Dialogs(Application application) { app = application; }
 
-        public Dialog this[WdWordDialog Index] { get { return new Dialog(app.ActiveDocument); } }
+        public Dialog this[WdWordDialog Index] { get { return new SummaryInfoDialog(app.ActiveDocument); } }
+    }
+
+    /// <summary>A built-in dialog, as the interop declares it: its own settings are reached late-bound.</summary>
+    public interface Dialog
+    {
+        void Execute();
     }
 
     /// <summary>The File Summary Info dialog: Title and KeyWords of the document, applied by Execute.</summary>
-    public class Dialog
+    public class SummaryInfoDialog : Dialog
     {
         readonly Document doc;
 
-        internal Dialog(Document document)
+        internal SummaryInfoDialog(Document document)
         {
             doc = document;
             Title = document.title;

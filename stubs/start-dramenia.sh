@@ -20,7 +20,7 @@ run="${RUN:-$top/run}"
 suite="$run/suite" ext="$run/external" cat="$run/catalogue" port="${PORT:-8931}"
 rm -rf "$suite" "$ext" "$cat" "$run/registry" "$run/config" "$run/sign"
 mkdir -p "$suite" "$ext" "$cat"
-cp -r "$top/001_DrameNia/bin/Release/net48/." "$suite/"
+cp -r "$top/DrameNia/bin/Release/net48/." "$suite/"
 
 dll() {  # dll OUT VERSION [PLATFORM]
     local src; src=$(mktemp --suffix=.cs)

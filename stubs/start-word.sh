@@ -11,6 +11,6 @@ export MONO_REGISTRY_PATH="$run/registry" MONO_IOMAP=all
 "$top/stubs/word-suite.sh" "$run/suite"
 doc="${1:-$run/document.txt}"
 [ $# -ge 1 ] || printf 'Дом стоит. У дома сад. Домом гордимся.\n' > "$doc"
-cd "$top/002_TryAddin/bin/Release/net48"
+cd "$top/TryAddin/bin/Release/net48"
 if [ -z "${DISPLAY:-}" ]; then xvfb-run -a -s "-screen 0 1024x768x24" mono Word.exe "$doc" "${WORDLANG:-1033}"
 else mono Word.exe "$doc" "${WORDLANG:-1033}"; fi

@@ -43,7 +43,7 @@ namespace DrameNia
                 throw e;
             }
 
-            return result; ;
+            return result;
         }
 
         public string[] getFileInfo(ref string[] files)
@@ -95,11 +95,10 @@ namespace DrameNia
             int i = 0;
             foreach (string file in names)
             {
-                string fileName = file;
-                if (fileName.ToLower().EndsWith(".dll") ||
-                    fileName.ToLower().EndsWith(".exe") ||
-                    fileName.ToLower().EndsWith(".wll") ||
-                    fileName.ToLower().EndsWith(".pln"))
+                if (file.ToLower().EndsWith(".dll") ||
+                    file.ToLower().EndsWith(".exe") ||
+                    file.ToLower().EndsWith(".wll") ||
+                    file.ToLower().EndsWith(".pln"))
                     fileInfo[i++] = GetVersionFromStorage(file);
                 else
                     fileInfo[i++] = GetFileSizeFromStorage(file).ToString();

@@ -26,7 +26,7 @@ namespace TryAddin
         {
             // Each index is a fixed callback slot agreed with the native engine. Slots that are
             // never assigned stay IntPtr.Zero in the returned table.
-            IntPtr[] ints = new IntPtr[63];
+            IntPtr[] pointers = new IntPtr[63];
             this.CallBackDelegate = new Delegate[63];
             this.CallBackDelegate[0] = new GetApplicationLanguageDelegate(Annotation.GetApplicationLanguage);
             this.CallBackDelegate[1] = new ActivateDelegate(Annotation.Activate);
@@ -86,10 +86,10 @@ namespace TryAddin
                 // Unassigned slots are skipped, so their pointer stays zero.
                 if (this.CallBackDelegate[i] != null)
                 {
-                    ints[i] = Marshal.GetFunctionPointerForDelegate(this.CallBackDelegate[i]);
+                    pointers[i] = Marshal.GetFunctionPointerForDelegate(this.CallBackDelegate[i]);
                 }
             }
-            return ints;
+            return pointers;
         }
         public static void GetApplicationLanguage(ref int wLang)
         {
@@ -100,30 +100,30 @@ namespace TryAddin
         {
             // nLength counts UTF-16 characters, not bytes, so the native string needs no
             // terminator.
-            string strFound = Marshal.PtrToStringUni(lpStr, nLength);
-            object rstrFound = strFound;
-            object notMatchCase = false;
+            string strFind = Marshal.PtrToStringUni(lpStr, nLength);
+            object findText = strFind;
+            object falseVal = false;
             // An empty replacement together with wdReplaceNone means this call only searches and
             // never changes the document.
-            object fromCursore = "";
+            object replaceWith = "";
             // Mask bits: 1 searches forward, 2 matches whole words, 4 matches case, 8 uses
             // wildcards, 0x10 matches sounds-like, 0x40 goes to Find.Execute's Format argument,
             // and 0x80 wraps. For example, 0x85 searches forward, case-sensitive, and wraps at the
             // end.
             object forward = ((wMask & 1) != 0);
-            object rreplace = ((wMask & 0x80) == 0) ? WdFindWrap.wdFindStop : WdFindWrap.wdFindContinue;
-            object reatch = ((wMask & 0x40) != 0);
-            object abc = ((wMask & 8) != 0);
-            object mathSuffix = (wMask & 2) != 0;
+            object findWrap = ((wMask & 0x80) == 0) ? WdFindWrap.wdFindStop : WdFindWrap.wdFindContinue;
+            object format = ((wMask & 0x40) != 0);
+            object matchWildcards = ((wMask & 8) != 0);
+            object wholeWord = (wMask & 2) != 0;
             object soundsLike = (wMask & 0x10) != 0;
             object matchCase = (wMask & 4) != 0;
             object rep = WdReplace.wdReplaceNone;
             // Arguments are positional: text, case, whole word, wildcards, sounds-like, all word
             // forms, forward, wrap, format, replace text, replace mode, then the trailing options.
-            Globals.ThisAddIn.Application.Selection.Find.Execute(ref rstrFound, ref matchCase,
-                ref mathSuffix, ref abc, ref soundsLike,
-                ref notMatchCase, ref forward, ref rreplace, ref reatch, ref fromCursore, ref rep, ref notMatchCase, ref notMatchCase,
-                ref notMatchCase, ref notMatchCase);
+            Globals.ThisAddIn.Application.Selection.Find.Execute(ref findText, ref matchCase,
+                ref wholeWord, ref matchWildcards, ref soundsLike,
+                ref falseVal, ref forward, ref findWrap, ref format, ref replaceWith, ref rep, ref falseVal, ref falseVal,
+                ref falseVal, ref falseVal);
         }
 
         public static void EditFindFound(ref int lpFound)
@@ -136,11 +136,11 @@ namespace TryAddin
             string strFind = Marshal.PtrToStringUni(lpFindStr, nFindLength);
             string strReplace = Marshal.PtrToStringUni(lpReplaceStr, nReplaceLength);
             object findText = strFind;
-            object notMatchCase = false;
+            object falseVal = false;
             object forward = ((wMask & 1) != 0);
             object findWrap = ((wMask & 0x80) == 0) ? WdFindWrap.wdFindStop : WdFindWrap.wdFindContinue;
-            object reatch = ((wMask & 0x40) != 0);
-            object abc = ((wMask & 8) != 0);
+            object format = ((wMask & 0x40) != 0);
+            object matchWildcards = ((wMask & 8) != 0);
             object wholeWord = (wMask & 2) != 0;
             object soundsLike = (wMask & 0x10) != 0;
             object matchCase = (wMask & 4) != 0;
@@ -157,9 +157,9 @@ namespace TryAddin
                 rep = WdReplace.wdReplaceAll;
             }
             Globals.ThisAddIn.Application.Selection.Find.Execute(ref findText, ref matchCase, 
-                ref wholeWord, ref abc, ref soundsLike, 
-                ref notMatchCase, ref forward, ref findWrap, ref reatch, ref replaceWith, ref rep, ref notMatchCase, ref notMatchCase,
-                ref notMatchCase, ref notMatchCase);
+                ref wholeWord, ref matchWildcards, ref soundsLike, 
+                ref falseVal, ref forward, ref findWrap, ref format, ref replaceWith, ref rep, ref falseVal, ref falseVal,
+                ref falseVal, ref falseVal);
         }
 
         public static void FileNew(IntPtr lpStr, int nLength)
@@ -167,9 +167,9 @@ namespace TryAddin
             // The string is used as the template argument for Documents.Add.
             object oTemplate = Marshal.PtrToStringUni(lpStr, nLength);
             object newTemplate = false;
-            object vissible = true;
+            object visible = true;
             object docType = WdNewDocumentType.wdNewBlankDocument;
-            Globals.ThisAddIn.Application.Documents.Add(ref oTemplate, ref newTemplate, ref docType, ref vissible);
+            Globals.ThisAddIn.Application.Documents.Add(ref oTemplate, ref newTemplate, ref docType, ref visible);
         }
 
         public static void FileSummaryInfo(IntPtr Title, int nTLength, IntPtr KeyWords, int nKWLength)
@@ -295,9 +295,9 @@ namespace TryAddin
             {
                 Object name = strBookMark;
                 Object What = WdGoToItem.wdGoToBookmark;
-                Object MissingType = null;
-                Object MissingType1 = null;
-                Globals.ThisAddIn.Application.Selection.GoTo(ref What, ref MissingType, ref MissingType1, ref name);
+                Object which = null;
+                Object count = null;
+                Globals.ThisAddIn.Application.Selection.GoTo(ref What, ref which, ref count, ref name);
             }
             catch (Exception)
             {
@@ -308,9 +308,9 @@ namespace TryAddin
         {
             object strItem = Marshal.PtrToStringUni(lpItem, nLength);
             Object What = WdGoToItem.wdGoToField;
-            Object MissingType = null;
-            Object name = null;
-            Globals.ThisAddIn.Application.Selection.GoTo(ref What, ref MissingType, ref name, ref strItem);
+            Object which = null;
+            Object count = null;
+            Globals.ThisAddIn.Application.Selection.GoTo(ref What, ref which, ref count, ref strItem);
         }
 
         public static void SelectAll()
@@ -409,14 +409,14 @@ namespace TryAddin
 
         public static void FindHeading(int nStartPos, int nHeadValue, ref int bFound)
         {
-            string strPeak;
+            string strHeading;
             if (Globals.ThisAddIn.Application.Language == MsoLanguageID.msoLanguageIDRussian)
             {
-                strPeak = "Заголовок " + nHeadValue.ToString(); 
+                strHeading = "Заголовок " + nHeadValue.ToString(); 
             }
             else
             {
-                strPeak = "Heading " + nHeadValue.ToString();
+                strHeading = "Heading " + nHeadValue.ToString();
             }
             bFound = 0;
             return;
@@ -450,10 +450,10 @@ namespace TryAddin
 
         public static void EditClear(int nCountClear)
         {
-            Object rstrCharacter = WdUnits.wdCharacter;
+            Object unit = WdUnits.wdCharacter;
             object oCount = nCountClear;
             // This deletes nCountClear character units from the selection's range.
-            Globals.ThisAddIn.Application.Selection.Range.Delete(ref rstrCharacter, ref oCount);
+            Globals.ThisAddIn.Application.Selection.Range.Delete(ref unit, ref oCount);
             return;
         }
 
@@ -582,26 +582,26 @@ namespace TryAddin
                 Globals.ThisAddIn.Application.Selection.End = startPos - 1;
                 Globals.ThisAddIn.Application.Selection.Start = startPos - 1;
             }
-            object fromCursore = "";
+            object replaceWith = "";
             object rep = WdReplace.wdReplaceNone;
-            object reatch = WdFindWrap.wdFindContinue;
-            object val = false;
-            object prop = Marshal.PtrToStringUni(lpStr, nLength);
-            object mt = fTowardsBegin == 0;
-            string tt = Marshal.PtrToStringUni(lpStr, nLength);
+            object findWrap = WdFindWrap.wdFindContinue;
+            object falseVal = false;
+            object findText = Marshal.PtrToStringUni(lpStr, nLength);
+            object forward = fTowardsBegin == 0;
+            string pattern = Marshal.PtrToStringUni(lpStr, nLength);
             object wildcards, matchCase;
             // Wildcard mode is switched on only when '[' or '<' appears after the first character.
             // A pattern that starts with one of them is searched literally.
-            wildcards = tt.IndexOfAny(new char[] { '[', '<' }) > 0;
+            wildcards = pattern.IndexOfAny(new char[] { '[', '<' }) > 0;
             matchCase = (fMatchCase != 0);
             Globals.ThisAddIn.Application.Selection.Find.ClearFormatting();
             // The wildcards flag also fills the whole-word position. Searching always wraps, and
             // the direction comes from fTowardsBegin.
-            Globals.ThisAddIn.Application.Selection.Find.Execute(ref prop,
+            Globals.ThisAddIn.Application.Selection.Find.Execute(ref findText,
                 ref matchCase, ref wildcards, ref wildcards,
-                ref val, ref val, ref mt, ref reatch, ref val,
-                ref fromCursore, ref rep, ref val, ref val,
-                ref val, ref val);
+                ref falseVal, ref falseVal, ref forward, ref findWrap, ref falseVal,
+                ref replaceWith, ref rep, ref falseVal, ref falseVal,
+                ref falseVal, ref falseVal);
             return;
         }
 
@@ -649,9 +649,9 @@ namespace TryAddin
 
         public static void PrintMessage(IntPtr lpString, int nLength)
         {
-            string strRusString = Marshal.PtrToStringUni(lpString, nLength);
+            string strMessage = Marshal.PtrToStringUni(lpString, nLength);
             // The text is shown in the status bar as given.
-            Globals.ThisAddIn.Application.StatusBar = strRusString;
+            Globals.ThisAddIn.Application.StatusBar = strMessage;
             return;
         }
 

@@ -24,7 +24,7 @@ namespace Tests
         public void TemplatesCoverEveryFormInBothCasesAndYoWhenNotStrict()
         {
             LayOut("1033");
-            var stemmer = new InFW32ml("InWF32ML.dll", new[] { Dictionary("ru.lex") }, Dictionary("user_ru.voc"), 1049, 1033, false);
+            var stemmer = new InWF32ml("InWF32ML.dll", new[] { Dictionary("ru.lex") }, Dictionary("user_ru.voc"), 1049, 1033, false);
             try
             {
                 string[] forms = null;
@@ -42,9 +42,9 @@ namespace Tests
             finally { stemmer.Terminate(); }
 
             // A dictionary that can't be read fails the stemmer with the library's code.
-            Assert.Equal("2", Assert.Throws<Exception>(() => new InFW32ml("InWF32ML.dll", new[] { Dictionary("none.lex") }, "", 1049, 1033, false)).Message);
+            Assert.Equal("2", Assert.Throws<Exception>(() => new InWF32ml("InWF32ML.dll", new[] { Dictionary("none.lex") }, "", 1049, 1033, false)).Message);
             // So does one before a dictionary that opens.
-            Assert.Equal("2", Assert.Throws<Exception>(() => new InFW32ml("InWF32ML.dll", new[] { Dictionary("none.lex"), Dictionary("ru.lex") }, "", 1049, 1033, false)).Message);
+            Assert.Equal("2", Assert.Throws<Exception>(() => new InWF32ml("InWF32ML.dll", new[] { Dictionary("none.lex"), Dictionary("ru.lex") }, "", 1049, 1033, false)).Message);
         }
 
         [Fact]
@@ -73,17 +73,17 @@ namespace Tests
         {
             var words = new[] { Word("берёза", 0), Word("береза", 0), Word("береза", 1), Word("дом", 0), Word("Дом", 0), Word("сад", 0), Word("дом", 0) };
             object[] args = { words };
-            typeof(InFW32ml).GetMethod("LeaveUniqueWordForms", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(InFW32ml)), args);
+            typeof(InWF32ml).GetMethod("LeaveUniqueWordForms", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(InWF32ml)), args);
             Assert.Equal(new[] { "берёза/wfnoun", "береза/wfadject", "дом/wfnoun", "сад/wfnoun", "дом/wfnoun" },
-                         ((InFW32ml.WordPos[])args[0]).Select(w => w.word + "/" + w.pos).ToArray());
+                         ((InWF32ml.WordPos[])args[0]).Select(w => w.word + "/" + w.pos).ToArray());
 
             string[] result = { "-", "a", "-", "-", "b", "-" };
-            InFW32ml.RemovePotentialShit(ref result);
+            InWF32ml.RemoveMissingForms(ref result);
             Assert.Equal(new[] { "a", "b" }, result);
         }
 
-        static InFW32ml.WordPos Word(string w, int pos) { return new InFW32ml.WordPos { word = w, pos = (InFW32ml.WFPOS)pos }; }
+        static InWF32ml.WordPos Word(string w, int pos) { return new InWF32ml.WordPos { word = w, pos = (InWF32ml.WFPOS)pos }; }
 
         [Fact]
         public void HitsCapitalsAndSupplementsFollowTheDialogsOptions()

@@ -59,7 +59,7 @@ namespace TryAddin
         #region Public static variables
 
         // languages that are supported by OBRIZO
-        public static short[] langCodes = { 1049, 1058, 1033 };
+        public static short[] langCodes = { ObrizoConst.LANGID_RU, ObrizoConst.LANGID_UA, ObrizoConst.LANGID_US };
 
         // names of these languages in English, Russian and German
         public static string[,] langsNames = {{ "Russian",  "Русский"  , "Russisch"},
@@ -67,7 +67,7 @@ namespace TryAddin
                                               { "English",  "Английский","Englisch"}};
 
         // UI languages for messages in this dialog (declared in new order!)
-        public static short[] UILangCodes = { 1049, 1033, 1031 };
+        public static short[] UILangCodes = { ObrizoConst.LANGID_RU, ObrizoConst.LANGID_US, 1031 };
 
         /// <summary>
         /// Every message array is indexed by Array.IndexOf(UILangCodes, UILang), in the order
@@ -264,7 +264,7 @@ namespace TryAddin
             this.btnCancel2.TabIndex = 11;
             this.btnCancel2.Text = "Cancel";
             this.btnCancel2.UseVisualStyleBackColor = true;
-            this.btnCancel2.Click += new System.EventHandler(this.button1_Click);
+            this.btnCancel2.Click += new System.EventHandler(this.btnCancel_Click);
             // 
             // btnFind2
             // 
@@ -341,7 +341,7 @@ namespace TryAddin
             this.btnCancel.TabIndex = 7;
             this.btnCancel.Text = "Cancel";
             this.btnCancel.UseVisualStyleBackColor = true;
-            this.btnCancel.Click += new System.EventHandler(this.button1_Click);
+            this.btnCancel.Click += new System.EventHandler(this.btnCancel_Click);
             // 
             // btnFind
             // 
@@ -566,7 +566,7 @@ namespace TryAddin
 
 		#endregion
 
-        public static FindReplaceDlg CreateDialog(int activeTab = 0, short activeLanguage = 1049)
+        public static FindReplaceDlg CreateDialog(int activeTab = 0, short activeLanguage = ObrizoConst.LANGID_RU)
         {
             // Only one dialog exists at a time. A second call keeps the existing texts and
             // parameters and only switches the tab.
@@ -584,7 +584,7 @@ namespace TryAddin
         /// </summary>
         /// <param name="activeTab">tab to be selected initially</param>
         /// <param name="selLanguage">language to be selected initially in the language box</param>
-        private FindReplaceDlg(int activeTab = 0, short selLanguage = 1049)
+        private FindReplaceDlg(int activeTab = 0, short selLanguage = ObrizoConst.LANGID_RU)
         {
             //
             // Required for Windows Form Designer support
@@ -633,7 +633,7 @@ namespace TryAddin
             UILang = (short)Ribbon1.GetLidUIFromInf();
 
             // if Russian than localize, otherwise default is English
-            if (UILang == 1049)
+            if (UILang == ObrizoConst.LANGID_RU)
             {
                 comboDirection.Items.Clear();
                 comboDirection.Items.Add("Везде");
@@ -685,8 +685,8 @@ namespace TryAddin
             // English gets the German names.
             switch (UILang)
             {
-                case 1049: lang = 1; break;
-                case 1033: lang = 0; break;
+                case ObrizoConst.LANGID_RU: lang = 1; break;
+                case ObrizoConst.LANGID_US: lang = 0; break;
                 default:
                     lang = 2;
                     break;
@@ -722,12 +722,11 @@ namespace TryAddin
 
                     // The path arrays are indexed by position in langCodes (Russian 0, Ukrainian
                     // 1, English 2), not by registry or combo order.
-                    int index2 = Array.IndexOf(langCodes, valueID);
                     RegistryKey langKey = key.OpenSubKey(subKeyName);
-                    lexPathes[index2] = langKey.GetValue("Dictionary").ToString();
+                    lexPathes[index] = langKey.GetValue("Dictionary").ToString();
                     // "Active" holds the name of a subkey under "User Dictionaries", not a file
                     // path. CorrectVocPathes resolves it.
-                    vocPathes[index2] = langKey.GetValue("Active").ToString();
+                    vocPathes[index] = langKey.GetValue("Active").ToString();
                     langKey.Close();
 
                     ++i;
@@ -770,7 +769,7 @@ namespace TryAddin
         /// </summary>
         private void btnReplace_Click(object sender, EventArgs e)
         {
-            InFW32ml stemmer = null;
+            InWF32ml stemmer = null;
             try
             {
                 this.didTurnAround = false;
@@ -779,21 +778,21 @@ namespace TryAddin
                 Item item = (Item)comboLanguage.SelectedItem;
                 InitStemmer(item, out stemmer, true);
 
-                string[] allWFake = null;
+                string[] allWFReplace = null;
                 string[] allWordForms = null;
 
                 string wordFind = (tabFindReplace.SelectedIndex == 0 ? textFind1.Text : textFind2.Text).Trim();
                 string wordReplace = textReplace.Text.Trim();
 
                 string template1, template2;
-                if (!BuildTemplatesAndWordForms(item, stemmer, ref allWordForms, ref allWFake, wordFind, wordReplace, out template1, out template2))
+                if (!BuildTemplatesAndWordForms(item, stemmer, ref allWordForms, ref allWFReplace, wordFind, wordReplace, out template1, out template2))
                 {
                     stemmer.Terminate();
                     return;
                 }
 
                 int firstFound = -1;
-                int newFirst = DoSingleFindReplace(stemmer, allWordForms, allWFake, wordFind, wordReplace, template1, firstFound);
+                DoSingleFindReplace(stemmer, allWordForms, allWFReplace, wordFind, wordReplace, template1, firstFound);
 
                 stemmer.Terminate();
             }
@@ -811,7 +810,7 @@ namespace TryAddin
         /// </summary>
         private void btnReplaceAll_Click(object sender, EventArgs e)
         {
-            InFW32ml stemmer = null;
+            InWF32ml stemmer = null;
             try
             {
                 this.didTurnAround = false;
@@ -820,14 +819,14 @@ namespace TryAddin
                 Item item = (Item)comboLanguage.SelectedItem;
                 InitStemmer(item, out stemmer, true);
 
-                string[] allWFake = null;
+                string[] allWFReplace = null;
                 string[] allWordForms = null;
 
                 string wordFind = (tabFindReplace.SelectedIndex == 0 ? textFind1.Text : textFind2.Text).Trim();
                 string wordReplace = textReplace.Text.Trim();
 
                 string template1, template2;
-                if (!BuildTemplatesAndWordForms(item, stemmer, ref allWordForms, ref allWFake, wordFind, wordReplace, out template1, out template2))
+                if (!BuildTemplatesAndWordForms(item, stemmer, ref allWordForms, ref allWFReplace, wordFind, wordReplace, out template1, out template2))
                 {
                     stemmer.Terminate();
                     return;
@@ -846,7 +845,7 @@ namespace TryAddin
                 // search/replace until an ESC-message is interrupting
                 do
                 {
-                    firstFound = DoSingleFindReplace(stemmer, allWordForms, allWFake, wordFind, wordReplace, template1, firstFound, false);
+                    firstFound = DoSingleFindReplace(stemmer, allWordForms, allWFReplace, wordFind, wordReplace, template1, firstFound, false);
                 }
                 while (!ObrizoService.CheckEscapePressed(Ribbon1.GetForegroundWindow()) && firstFound != -1);
                 inReplaceAllMode = false;
@@ -870,7 +869,7 @@ namespace TryAddin
             }
         }
 
-        private int DoSingleFindReplace(InFW32ml stemmer, string[] allWordForms, string[] allWFReplace,
+        private int DoSingleFindReplace(InWF32ml stemmer, string[] allWordForms, string[] allWFReplace,
             string wordFind, string wordReplace, string template1, int firstFound,
             bool doShowHide = true)
         {
@@ -896,7 +895,7 @@ namespace TryAddin
                 if (replacement.Length == 0)
                 {
                     replacement = (string[])allWFReplace.Clone();
-                    InFW32ml.RemovePotentialShit(ref replacement);
+                    InWF32ml.RemoveMissingForms(ref replacement);
                 }
 
                 PostProcessReplacements(ref replacement);
@@ -1008,9 +1007,9 @@ namespace TryAddin
             if (Globals.ThisAddIn.Application.Top + Globals.ThisAddIn.Application.Height - top < 100)
             {
                 object numLinesUp = 4;
-                object null_val = System.Reflection.Missing.Value;
-                Globals.ThisAddIn.Application.ActiveWindow.SmallScroll(ref numLinesUp, ref null_val,
-                                                                        ref null_val, ref null_val);
+                object missing = System.Reflection.Missing.Value;
+                Globals.ThisAddIn.Application.ActiveWindow.SmallScroll(ref numLinesUp, ref missing,
+                                                                        ref missing, ref missing);
 
                 object toStart = System.Reflection.Missing.Value;
 
@@ -1038,8 +1037,8 @@ namespace TryAddin
         /// checks nothing strange is going on.
         /// </summary>
         /// <returns>true if operation was successful and false if user canceled an operation</returns>
-        private bool BuildTemplatesAndWordForms(Item item, InFW32ml stemmer, ref string[] allWordForms,
-                                                ref string[] allWFake,
+        private bool BuildTemplatesAndWordForms(Item item, InWF32ml stemmer, ref string[] allWordForms,
+                                                ref string[] allWFReplace,
                                                 string wordFind, string wordReplace,
                                                 out string template1,
                                                 out string template2)
@@ -1049,11 +1048,11 @@ namespace TryAddin
             template1 = stemmer.GetTemplateForWordAndAllForms(wordFind, (short)item.Value, 
                                                                 checkYoSearch.Checked, ref allWordForms);
             DialogResult res = DialogResult.None;
-            bool needBreak = BuildTemplateAndCorrespond(item, stemmer, ref allWFake,
+            bool succeeded = BuildTemplateAndCorrespond(item, stemmer, ref allWFReplace,
                                                         wordFind, wordReplace, template1,
                                                         ref template2, ref res);
 		
-            if (!needBreak && res == DialogResult.Yes)
+            if (!succeeded && res == DialogResult.Yes)
             {
                 // An empty template1 means the search word is unknown. Otherwise the replacement
                 // word is the one to teach.
@@ -1065,8 +1064,8 @@ namespace TryAddin
                     stemmer.ReopenUserVoc();
                     // This recurses after teaching, so a word that is still unknown asks again.
                     // Each extra round needs another Yes from the user.
-                    needBreak = BuildTemplatesAndWordForms(item, stemmer, ref allWordForms,
-                                                           ref allWFake, wordFind, wordReplace,
+                    succeeded = BuildTemplatesAndWordForms(item, stemmer, ref allWordForms,
+                                                           ref allWFReplace, wordFind, wordReplace,
                                                            out template1, out template2);
                 }
                 else
@@ -1078,7 +1077,7 @@ namespace TryAddin
                         
             // true means the caller may go on. A failed build returns false unless the user
             // teaches the missing word and the rebuild then succeeds.
-            return needBreak;
+            return succeeded;
         }
 
         /// <summary>
@@ -1116,26 +1115,26 @@ namespace TryAddin
         /// </summary>
         /// <param name="item">current language item</param>
         /// <param name="stemmer">class for build templates and word forms</param>
-        /// <param name="allWFake">all word forms of the word to insert</param>
+        /// <param name="allWFReplace">all word forms of the word to insert</param>
         /// <param name="wordFind">word to find</param>
         /// <param name="wordReplace">word to replace</param>
         /// <param name="template1">template to search</param>
         /// <param name="template2">out: template to insert</param>
         /// <param name="r">out: result of the MessageBox shown to the user</param>
         /// <returns>true if build was successful and false otherwise</returns>
-        private bool BuildTemplateAndCorrespond(Item item, InFW32ml stemmer, ref string[] allWFake,
+        private bool BuildTemplateAndCorrespond(Item item, InWF32ml stemmer, ref string[] allWFReplace,
                                                 string wordFind, string wordReplace,
                                                 string template1, ref string template2,
                                                 ref DialogResult r)
         {
-            bool needBreak = false;
+            bool succeeded = false;
 
             if (!String.IsNullOrEmpty(template1))
             {
                 if (!String.IsNullOrEmpty(wordReplace))
                 {
                     template2 = stemmer.GetTemplateForWordAndAllForms(wordReplace, (short)item.Value,
-                                                                      checkYoSearch.Checked, ref allWFake);
+                                                                      checkYoSearch.Checked, ref allWFReplace);
                     if (String.IsNullOrEmpty(template2))
                     {
                         r = MessageBox.Show(wordReplaceNotFound[Array.IndexOf(UILangCodes, UILang)],
@@ -1158,13 +1157,13 @@ namespace TryAddin
                 // The build succeeds when the search word is known and there is either no
                 // replacement word (find only) or a usable template2. Clearing template2 above
                 // makes an incompatible pair fail.
-                needBreak = String.IsNullOrEmpty(wordReplace) || !String.IsNullOrEmpty(template2);
+                succeeded = String.IsNullOrEmpty(wordReplace) || !String.IsNullOrEmpty(template2);
             }
             else
                 r = MessageBox.Show(wordSearchNotFound[Array.IndexOf(UILangCodes, UILang)],
                                     Ribbon1.obrizoHeader, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
 
-            return needBreak;
+            return succeeded;
         }
 
         /// <summary>
@@ -1172,7 +1171,7 @@ namespace TryAddin
         /// </summary>
         private void btnFind2_Click(object sender, EventArgs e)
         {
-            InFW32ml stemmer = null;
+            InWF32ml stemmer = null;
             try
             {
                 this.didTurnAround = false;
@@ -1217,7 +1216,7 @@ namespace TryAddin
             }
         }
 
-        private void InitStemmer(Item item, out InFW32ml stemmer, bool calledFromReplace)
+        private void InitStemmer(Item item, out InWF32ml stemmer, bool calledFromReplace)
         {
             // get paths to required dictionaries
             string lexFilePath = lexPathes[Array.IndexOf(langCodes, (short)item.Value)];
@@ -1232,7 +1231,7 @@ namespace TryAddin
             // build list of used dictionaries
             string[] dictionaries = BuildLEXList(lexFilePath, (short)item.Value);
 
-            stemmer = new InFW32ml(startupDir, dictionaries, vocFilePath, (short)item.Value, UILang, calledFromReplace);
+            stemmer = new InWF32ml(startupDir, dictionaries, vocFilePath, (short)item.Value, UILang, calledFromReplace);
         }
 
         /// <summary>
@@ -1455,14 +1454,14 @@ namespace TryAddin
                 if (countReplacements == 0)
                 {
                     message = "Text not found!";
-                    if (UILang == 1049)
+                    if (UILang == ObrizoConst.LANGID_RU)
                         message = "Текст не найден!";
                     MessageBox.Show(message, Ribbon1.obrizoHeader, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 }
                 else
                 {
                     message = "Text not found or replacement is impossible!";
-                    if (UILang == 1049)
+                    if (UILang == ObrizoConst.LANGID_RU)
                         message = "Текст не найден или замена не возможна!";
                     MessageBox.Show(message, Ribbon1.obrizoHeader, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 }
@@ -1518,7 +1517,7 @@ namespace TryAddin
                 // Only Russian without strict Ё searching also compares against the Ё-folded form.
                 // A hit spelled with "е" then matches a dictionary form with "ё", while a hit with
                 // "ё" still matches the unfolded form.
-                if (!checkYo && langID == 1049)
+                if (!checkYo && langID == ObrizoConst.LANGID_RU)
                     wordLower_iYo = wordLower_i.Replace('ё', 'е').Replace('Ё', 'Е');
 
                 if (foundWordLower.Equals(wordLower_i) || foundWordLower.Equals(wordLower_iYo))
@@ -1555,7 +1554,7 @@ namespace TryAddin
         /// <summary>
         /// Handles a closing of the dialog box
         /// </summary>
-        private void button1_Click(object sender, EventArgs e)
+        private void btnCancel_Click(object sender, EventArgs e)
         {
             Close();
         }
@@ -1568,8 +1567,8 @@ namespace TryAddin
             Item item = (Item)comboLanguage.SelectedItem;
             // The Ё options apply to Russian only and are cleared for other languages, so the
             // search does no Ё folding there.
-            checkYoSearch.Enabled = checkYoReplace.Enabled = item.Value == 1049;
-            if (item.Value != 1049)
+            checkYoSearch.Enabled = checkYoReplace.Enabled = item.Value == ObrizoConst.LANGID_RU;
+            if (item.Value != ObrizoConst.LANGID_RU)
                 checkYoSearch.Checked = checkYoReplace.Checked = false;
 
             // re-check the state of the controls
@@ -1675,11 +1674,11 @@ namespace TryAddin
             if (res)
                 switch (langID)
                 {
-                    case 1049:
+                    case ObrizoConst.LANGID_RU:
                         // Ё and ё lie outside the А..я code range, so they are listed separately.
                         res = c >= 'а' && c <= 'я' || c == 'ё' || c >= 'А' && c <= 'Я' || c == 'Ё';
                         break;
-                    case 1058:
+                    case ObrizoConst.LANGID_UA:
                         // This is the Cyrillic А..я range without Ъ, Ы and Э, plus Ґ, Є, І and Ї,
                         // which lie outside it.
                         res = c >= 'А' && c <= 'я' && c != 'Ъ' && c != 'ъ' && c != 'Ы' && c != 'ы' && c != 'Э' && c != 'э' ||

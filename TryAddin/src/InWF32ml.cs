@@ -7,16 +7,16 @@ using Word = Microsoft.Office.Interop.Word;
 
 namespace TryAddin
 {
-    class InFW32ml
+    class InWF32ml
     {
         public const int MAX_OF_HOM = 20, MAX_WORD_LEN = 200, MAX_ALL_FORMS_LEN = 5000;
 
-        //Загрузка/удаление библиотеки InFW32ml.dll 
+        //Загрузка/удаление библиотеки InWF32ML.dll 
         //LoadLibrary load dll and return a handler to it.
 
         private IntPtr hHandle;
 
-        //Идентификаторы открытой/закрытой морфемной библиотеки InFW32ml.dll 
+        //Идентификаторы открытой/закрытой морфемной библиотеки InWF32ML.dll 
 
         private IntPtr[] wfIDs;
 
@@ -64,7 +64,7 @@ namespace TryAddin
         public static extern IntPtr FreeLibrary(IntPtr lpHandle);
 
         //string [] lexPaths - отдельного пути к каждому dic-словарю
-        public InFW32ml(string dllPath, string[] lexPaths, string vocPath, short obrizoLID, short obrizoUILID, bool calledFromReplace)
+        public InWF32ml(string dllPath, string[] lexPaths, string vocPath, short obrizoLID, short obrizoUILID, bool calledFromReplace)
         {
             hHandle = LoadLibrary(dllPath);
 
@@ -158,13 +158,13 @@ namespace TryAddin
         {
             // LCID 1049 selects code page 1251, any other selects 1252. The target buffer must be
             // at least as long as the encoded path.
-            Encoding encAnsi = Encoding.GetEncoding(obrizoLID == 1049 ? 1251 : 1252);
+            Encoding encAnsi = Encoding.GetEncoding(obrizoLID == ObrizoConst.LANGID_RU ? 1251 : 1252);
             encAnsi.GetBytes(path).CopyTo(sPath, 0);
         }
 
         private short teachLID, uiLID;
 
-        //Закрытие морфемных библиотек из набора InFW32ml.dll
+        //Закрытие морфемных библиотек из набора InWF32ML.dll
 
         public void Terminate()
         {
@@ -185,7 +185,7 @@ namespace TryAddin
                 WFTerminate(wfIDs[i]);
 
             }
-            //Освобождение InFW32ml.dll 
+            //Освобождение InWF32ML.dll 
             FreeLibrary(hHandle);
         }
 
@@ -390,7 +390,7 @@ namespace TryAddin
             // assumes one byte per character, as in the single-byte code pages 1251 and 1252.
             byte[] pSrcOW = new byte[wordFind.Length + 1];
             byte[] pDstOW = new byte[wordReplace.Length + 1];
-            byte[] pulOldWords = new byte[foundText.Length + 1];
+            byte[] pWordToMatch = new byte[foundText.Length + 1];
             // The fixed 4096-byte output buffer must hold every matched form and its terminator.
             byte[] resultNewWord = new byte[4096];
 
@@ -400,29 +400,29 @@ namespace TryAddin
             encAnsi.GetBytes(wordFind.Replace('’', '\'').Replace('‘', '\'')).CopyTo(pSrcOW, 0);
             encAnsi.GetBytes(wordReplace.Replace('’', '\'').Replace('‘', '\'')).CopyTo(pDstOW, 0);
             //сохраняем регистр символов слова на яфикацию
-            encAnsi.GetBytes(foundText.ToLower().Replace('’', '\'').Replace('‘', '\'')).CopyTo(pulOldWords, 0);
+            encAnsi.GetBytes(foundText.ToLower().Replace('’', '\'').Replace('‘', '\'')).CopyTo(pWordToMatch, 0);
 
             // The native call writes into resultNewWord, so the buffers are pinned until it returns.
             GCHandle[] pins = { GCHandle.Alloc(pSrcOW, GCHandleType.Pinned), GCHandle.Alloc(pDstOW, GCHandleType.Pinned),
-                                GCHandle.Alloc(pulOldWords, GCHandleType.Pinned), GCHandle.Alloc(resultNewWord, GCHandleType.Pinned) };
+                                GCHandle.Alloc(pWordToMatch, GCHandleType.Pinned), GCHandle.Alloc(resultNewWord, GCHandleType.Pinned) };
             switch (teachLID)
             {
                 case ObrizoConst.LANGID_RU:
                     WFCorrespond(wfIDs[lastFound], Marshal.UnsafeAddrOfPinnedArrayElement(pSrcOW, 0),
                                Marshal.UnsafeAddrOfPinnedArrayElement(pDstOW, 0),
-                               Marshal.UnsafeAddrOfPinnedArrayElement(pulOldWords, 0),
+                               Marshal.UnsafeAddrOfPinnedArrayElement(pWordToMatch, 0),
                                Marshal.UnsafeAddrOfPinnedArrayElement(resultNewWord, 0), ref count);
                     break;
                 case ObrizoConst.LANGID_US:
                     WFCorrespondEng(wfIDs[lastFound], Marshal.UnsafeAddrOfPinnedArrayElement(pSrcOW, 0),
                                Marshal.UnsafeAddrOfPinnedArrayElement(pDstOW, 0),
-                               Marshal.UnsafeAddrOfPinnedArrayElement(pulOldWords, 0),
+                               Marshal.UnsafeAddrOfPinnedArrayElement(pWordToMatch, 0),
                                Marshal.UnsafeAddrOfPinnedArrayElement(resultNewWord, 0), ref count);
                     break;
                 case ObrizoConst.LANGID_UA:
                     WFCorrespondUkr(wfIDs[lastFound], Marshal.UnsafeAddrOfPinnedArrayElement(pSrcOW, 0),
                                Marshal.UnsafeAddrOfPinnedArrayElement(pDstOW, 0),
-                               Marshal.UnsafeAddrOfPinnedArrayElement(pulOldWords, 0),
+                               Marshal.UnsafeAddrOfPinnedArrayElement(pWordToMatch, 0),
                                Marshal.UnsafeAddrOfPinnedArrayElement(resultNewWord, 0), ref count);
                     break;
             }
@@ -444,12 +444,12 @@ namespace TryAddin
                 position += len + 1;
             }
 
-            RemovePotentialShit(ref wordMatched);
+            RemoveMissingForms(ref wordMatched);
 
             return wordMatched;
         }
 
-        public static void RemovePotentialShit(ref string [] result)
+        public static void RemoveMissingForms(ref string [] result)
         {
             int newLen = result.Length;
 
@@ -484,12 +484,12 @@ namespace TryAddin
             buffer.CopyTo(lpszInputWord, 0);
 
             GCHandle pinInput = GCHandle.Alloc(lpszInputWord, GCHandleType.Pinned), pinForms = GCHandle.Alloc(resultForms, GCHandleType.Pinned);
-            uint result2 = WFAllForms(wfIDs[lastFound], Marshal.UnsafeAddrOfPinnedArrayElement(lpszInputWord, 0),
+            uint result = WFAllForms(wfIDs[lastFound], Marshal.UnsafeAddrOfPinnedArrayElement(lpszInputWord, 0),
                 (uint)word.pos, Marshal.UnsafeAddrOfPinnedArrayElement(resultForms, 0), 1);
             pinInput.Free();
             pinForms.Free();
 
-            if (result2 != 0)
+            if (result != 0)
                 throw new Exception("GetWordForms");
 
             // The buffer is a list of zero-terminated strings that ends with an empty string, or
@@ -559,17 +559,14 @@ namespace TryAddin
         }
 
         //Анализ катодировки слова
-        private WordPos[] ProcessWord(string MessageText)
+        private WordPos[] ProcessWord(string sWord)
         {
             WordPos[]  WordHom = null;
-
-            int IOfHom;
-            IOfHom = MAX_OF_HOM;
 
             HOM[] lpHom = new HOM[MAX_OF_HOM];
 
             //***Определение основной словарной формы
-            ushort i2 = (ushort)IOfHom;
+            ushort homCount = MAX_OF_HOM;
             //Количество морфо-синтаксических вариантов словоформы
 
             //Типы морфо-синтаксических вариантов словоформы
@@ -577,7 +574,7 @@ namespace TryAddin
 
             //Определение основной словарной формы 
 
-            byte[] orgStr = Encoding.GetEncoding(DefEnc).GetBytes(MessageText);
+            byte[] orgStr = Encoding.GetEncoding(DefEnc).GetBytes(sWord);
 
             byte[] pszInputWord = new byte[orgStr.Length + 1];
 
@@ -592,14 +589,14 @@ namespace TryAddin
             GCHandle[] pins = { GCHandle.Alloc(pszInputWord, GCHandleType.Pinned), GCHandle.Alloc(results, GCHandleType.Pinned),
                                 GCHandle.Alloc(lpHom, GCHandleType.Pinned) };
 
-            for (i2 = 0; i2 < IOfHom; i2++)
+            for (homCount = 0; homCount < MAX_OF_HOM; homCount++)
             {
                 // Each homonym slot gets its own fixed 256-byte window in results, so form j is
                 // read back from offset j*256 until its zero terminator.
-                lpHom[i2].lpszLexWordForm = Marshal.UnsafeAddrOfPinnedArrayElement(results, i2 * 256);
-                lpHom[i2].iPartOfSpeech = 0;
-                lpHom[i2].dwHighWordId = 0;
-                lpHom[i2].dwLowWordId = 0;
+                lpHom[homCount].lpszLexWordForm = Marshal.UnsafeAddrOfPinnedArrayElement(results, homCount * 256);
+                lpHom[homCount].iPartOfSpeech = 0;
+                lpHom[homCount].dwHighWordId = 0;
+                lpHom[homCount].dwLowWordId = 0;
             }
 
             IntPtr buffer = Marshal.UnsafeAddrOfPinnedArrayElement(pszInputWord, 0);
@@ -611,16 +608,16 @@ namespace TryAddin
             // wins. A nonzero code throws at once, so later dictionaries are not tried.
             for (int i = 0; i < wfIDs.Length; i++)
             {
-                // i2 is in/out: it goes in as the slot count and comes back as the number of
-                // homonyms found; pdwMorph is likewise overwritten, which is why both are restored
-                // before the next dictionary is tried.
-                result += WFLexForm(wfIDs[i], buffer, ref pdwMorph, ref i2, lpHomBuffer);
+                // homCount is in/out: it goes in as the slot count and comes back as the number
+                // of homonyms found; pdwMorph is likewise overwritten, which is why both are
+                // restored before the next dictionary is tried.
+                result += WFLexForm(wfIDs[i], buffer, ref pdwMorph, ref homCount, lpHomBuffer);
 
                 //the word found
-                if (result == 0 && i2 > 0)
+                if (result == 0 && homCount > 0)
                 {
-                    WordHom = new WordPos[i2];
-                    for (int j = 0; j < i2; j++)
+                    WordHom = new WordPos[homCount];
+                    for (int j = 0; j < homCount; j++)
                     {
                         int len = 0;
                         while(results[j*256 + len] != 0) len++;
@@ -644,7 +641,7 @@ namespace TryAddin
                 else
                 {
                     //restore input values
-                    i2 = MAX_OF_HOM;
+                    homCount = MAX_OF_HOM;
                     pdwMorph = 1;
                 }
             }

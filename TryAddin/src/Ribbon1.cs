@@ -69,14 +69,14 @@ namespace TryAddin
             {
                 SaveExceptionToLog("GetLidUIFromInf: " + ex.ToString());
             }
-            return 1033;
+            return ObrizoConst.LANGID_US;
         }
 
         public static string GetInternalErrorMessage()
         {
             switch (GetLidUIFromInf())
             {
-                case 1049: return "Внутренняя ошибка. Подробности записаны в журнал.";
+                case ObrizoConst.LANGID_RU: return "Внутренняя ошибка. Подробности записаны в журнал.";
                 case 1031: return "Interner Fehler. Die Einzelheiten stehen im Protokoll.";
                 default: return "Internal error. The details are written to the log.";
             }

@@ -37,7 +37,7 @@ namespace TryAddin
 
         public RunTeachDialog(string dllPath, string lexPath, string vocPath, short obrizoUILID, short obrizoLID)
         {
-            hHandle = InFW32ml.LoadLibrary(dllPath);
+            hHandle = InWF32ml.LoadLibrary(dllPath);
             uiLID = obrizoUILID;
             teachLID = obrizoLID;
 
@@ -84,7 +84,7 @@ namespace TryAddin
                 TETerminate(teId);
                 teId = IntPtr.Zero;
             }
-            InFW32ml.FreeLibrary(hHandle);
+            InWF32ml.FreeLibrary(hHandle);
         }
     }
 }
